@@ -43,9 +43,9 @@ namespace TalviTo.IOUtilites
             Error = "";
             try
             {
-                // Opening the local machine through the remote API needs the Remote Registry
-                // service; if it is not running this throws and the whole key yields null.
-                using (RegistryKey rk = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, Environment.MachineName).OpenSubKey(regpath))
+                // The local machine's 64-bit view; if it cannot be opened this throws and the whole
+                // key yields null.
+                using (RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).OpenSubKey(regpath))
                 {
                     if (rk != null)
                     {
@@ -118,6 +118,13 @@ namespace TalviTo.IOUtilites
             }
             return list;
         }        
+    }
+    public class AppVersionData
+    {
+        public string Publisher { get; set; }
+        public string Name { get; set; }
+        public string Version { get; set; }
+        public string GUID { get; set; }
     }
     public class KBVersionData
     {

@@ -1,0 +1,14 @@
+namespace TalviTo.LifeScience.Database
+{
+    public class Role
+    {
+        #region "Constructors"
+        public Role(RoleClassType roleType)
+        {
+            RoleType = roleType;
+        }
+        #endregion
+
+        public RoleClassType RoleType { get; set; }
+    }
+}
