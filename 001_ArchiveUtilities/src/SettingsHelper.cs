@@ -121,6 +121,16 @@ namespace ArchiveUtilities
             }
         }
 
+        /// <summary>
+        /// Instrument kinds that Instrument.Type is compared with but never detects here; their
+        /// codes lie outside Instrument's 0 to 2.
+        /// </summary>
+        public static class InstrumentType
+        {
+            public const Int32 PG400 = 3;
+            public const Int32 LifeSaver = 4;
+        }
+
         private const String PSKey = "[HKEY_LOCAL_MACHINE\\SOFTWARE\\TalviTo\\nCounter Prep Station\\Configuration\\InternalFlags]";
         private const String DAKey = "[HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\TalviTo\\nCounter\\DigitalAnalyzer\\Configuration2\\Settings]";
 
