@@ -43,6 +43,8 @@ namespace TalviTo.Touch
         Red,
         DiagnosticsTile,
         LifeSciencesTile,
+        ClearOption,
+        Info,
     }
 
     public enum NanoScrollAmount
@@ -51,6 +53,7 @@ namespace TalviTo.Touch
         Single,
         Page,
         All,
+        PageMulti,
     }
 
     public enum NanoScrollDirection
@@ -91,6 +94,9 @@ namespace TalviTo.Touch
         Diagnostics,
         LifeSciences,
         InputText,
+        DarkBlue,
+        Green,
+        LightBlue,
     }
 
     public enum CustomFontType
@@ -107,6 +113,12 @@ namespace TalviTo.Touch
         AnalysisSystem,
         Diagnostics,
         LifeSciences,
+        Dx2,
+        Dx3,
+        Droid,
+        DroidSans,
+        Roboto,
+        NanoNetRegular,
     }
 
     public enum CustomFontStyleType
@@ -114,6 +126,20 @@ namespace TalviTo.Touch
         None,
         Regular,
         Bold,
+        Medium,
+    }
+
+    /// <summary>
+    /// The scroll buttons of a list, from the top to the bottom.
+    /// </summary>
+    public enum NanoScrollButtonType
+    {
+        Head,
+        PageUp,
+        Up,
+        Down,
+        PageDown,
+        Tail,
     }
 
     public enum CustomImageType

@@ -35,10 +35,10 @@ namespace TalviTo.Touch.Controls
             get { return m_Checked; }
             set
             {
-                // Writes Control.Text, which the base class paints; the hiding Text below never
-                // reaches the drawn glyph.
-                base.Text = GetCheckText();
+                // The state is stored first, so the glyph shows the new state. Writes Control.Text,
+                // which the base class paints; the hiding Text below never reaches the drawn glyph.
                 SetNormalImage(value);
+                base.Text = GetCheckText();
             }
         }
 

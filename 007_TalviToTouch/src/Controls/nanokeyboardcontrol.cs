@@ -122,7 +122,9 @@ namespace TalviTo.Touch.Controls
     public bool CapAlphaKeysOnClick 
     {
       get { return m_CapAlphaKeysOnClick; }
-      set { m_CapAlphaKeysOnClick = value; }
+      // Faces stay uppercase while they are not recased on each click, as the constructor sets
+      // them for that mode; set later (as a form's designer code does), they are recased here.
+      set { m_CapAlphaKeysOnClick = value; CapAlphaKeys(!value || m_IsCapOn); }
     }
 
     #endregion Properties 
@@ -335,7 +337,7 @@ namespace TalviTo.Touch.Controls
     private void CollectNumKeys() 
     {
       int i = 0;
-      for( int j = 0; j < m_CharKeys[ i ].GetLength( 0 )-1; j++ ) 
+      for( int j = 0; j < m_CharKeys[ i ].GetLength( 0 ); j++ ) 
       {
         m_NumKeys.Add( m_CharKeys[ i ][ j ] );
       }

@@ -296,6 +296,8 @@ namespace TalviTo.Touch.Controls
       // this key, so handlers always see the NanoKeyButton as sender.
       if (!m_UserInteractive) return;
 
+      // A key that does not recoil stays pinned until its next click.
+      if (!m_AutoRecoil) TogglePin();
       base.OnClick(e);
     }
 

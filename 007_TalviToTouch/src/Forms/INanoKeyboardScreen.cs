@@ -53,5 +53,6 @@ namespace TalviTo.Touch.Controls
         Standard,
         Email,
         Password,
+        TextKeysOnly,
     }
 }
