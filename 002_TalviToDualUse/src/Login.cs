@@ -7,13 +7,8 @@ using System.Windows.Forms;
 using TalviTo.Touch;
 using TalviTo.Touch.Controls;
 using TalviTo.x5.GUI.Controls;
-using TalviTo.Configuration;
-using TalviTo.SoftwareVersionFormManager;
-using TalviTo.Security;
-using TalviTo.Logger;
 using TalviTo.Net;
-using DualUse.BL;
-using DualUse.Strings;
+using TalviTo.DualUse.BL;
 using NanoShutdownType = TalviTo.Net.Constants.NanoShutdownType;
 
 namespace TalviTo.DualUse

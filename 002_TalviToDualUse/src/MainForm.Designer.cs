@@ -34,6 +34,7 @@ namespace TalviTo.DualUse
             this.nanoMenuButtonIVD = new TalviTo.Touch.NanoImageButton();
             this.nanoMenuButtonRUO = new TalviTo.Touch.NanoImageButton();
             this.nanoOptionButtonVersion = new TalviTo.Touch.Controls.NanoOptionButton();
+            this.nanoOptionButtonServiceReboot = new TalviTo.Touch.Controls.NanoOptionButton();
             this.background = new TalviTo.x5.GUI.Controls.DuoFormBackground();
             this.SuspendLayout();
             // 
@@ -109,6 +110,16 @@ namespace TalviTo.DualUse
             this.nanoOptionButtonVersion.UseVisualStyleBackColor = false;
             this.nanoOptionButtonVersion.Click += new System.EventHandler(this.nanoOptionButtonVersion_Click);
             // 
+            // nanoOptionButtonServiceReboot
+            // 
+            this.nanoOptionButtonServiceReboot.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            this.nanoOptionButtonServiceReboot.Location = new System.Drawing.Point(12, 420);
+            this.nanoOptionButtonServiceReboot.Name = "nanoOptionButtonServiceReboot";
+            this.nanoOptionButtonServiceReboot.TabIndex = 39;
+            this.nanoOptionButtonServiceReboot.Text = "Service Reboot";
+            this.nanoOptionButtonServiceReboot.UseVisualStyleBackColor = false;
+            this.nanoOptionButtonServiceReboot.Click += new System.EventHandler(this.nanoOptionButtonServiceReboot_Click);
+            // 
             // background
             // 
             this.background.BackgroundImageLayout = System.Windows.Forms.ImageLayout.None;
@@ -129,6 +140,7 @@ namespace TalviTo.DualUse
             this.Controls.Add(this.nanoMenuButtonIVD);
             this.Controls.Add(this.nanoMenuButtonRUO);
             this.Controls.Add(this.nanoOptionButtonVersion);
+            this.Controls.Add(this.nanoOptionButtonServiceReboot);
             this.Controls.Add(this.labelLifeSciences);
             this.Controls.Add(this.labelDiagnostics);
             this.Controls.Add(this.labelInst);
@@ -154,6 +166,7 @@ namespace TalviTo.DualUse
         private System.Windows.Forms.Label labelDiagnostics;
         private System.Windows.Forms.Label labelLifeSciences;
         private TalviTo.Touch.Controls.NanoOptionButton nanoOptionButtonVersion;
+        private TalviTo.Touch.Controls.NanoOptionButton nanoOptionButtonServiceReboot;
         private TalviTo.Touch.NanoImageButton nanoMenuButtonRUO;
         private TalviTo.Touch.NanoImageButton nanoMenuButtonIVD;
     }

@@ -6,10 +6,7 @@ using System.Management.Automation;
 using TalviTo.Touch;
 using TalviTo.x5;
 using TalviTo.x5.GUI;
-using TalviTo.x5.DxConnect;
-using TalviTo.x5.Core.KeyboardHook;
 using TalviTo.x5.GUI.Controls;
-using TalviTo.x5.CustomShell;
 
 using TalviTo.DualUse.BL;
 using TalviTo.DualUse.IO;
@@ -78,11 +75,11 @@ namespace TalviTo.DualUse
             NanoTouchHelper.SetControlColor(labelDiagnostics, ControlPropertyType.ForeColor, CustomColorType.Green);
             // This appends to the designer's "TalviTo® " prefix, so running this method twice
             // would repeat the tag.
-            labelDiagnostics.Text += DualUseBL.StringResources.GetText(WorkflowType.Label, LabelID.TagDiagnostics.ToString());
+            labelDiagnostics.Text += m_TagIVD = DualUseBL.StringResources.GetText(WorkflowType.Label, LabelID.TagDiagnostics.ToString());
 
             NanoTouchHelper.SetControlFont(labelLifeSciences, CustomFontType.Dx2, CustomFontStyleType.Regular);
             NanoTouchHelper.SetControlColor(labelLifeSciences, ControlPropertyType.ForeColor, CustomColorType.LightBlue);
-            labelLifeSciences.Text += DualUseBL.StringResources.GetText(WorkflowType.Label, LabelID.TagLifeSciences.ToString());
+            labelLifeSciences.Text += m_TagRUO = DualUseBL.StringResources.GetText(WorkflowType.Label, LabelID.TagLifeSciences.ToString());
 
             m_SysInfoLabelIVD = DualUseBL.StringResources.GetText(WorkflowType.Label, LabelID.SysInfoIVD.ToString());
             m_SysInfoLabelRUO = DualUseBL.StringResources.GetText(WorkflowType.Label, LabelID.SysInfoRUO.ToString());
@@ -268,9 +265,10 @@ namespace TalviTo.DualUse
             string maintenanceBucket = string.Format(@"{0}\{1}\{2}", Program.duoBL.ConfigInfo.LogDataFolder, appName, "RebootEvents");
 
             // Pass the code bucket to read reboot events from
-            using (x5ServiceReboot fixedDialog = new x5ServiceReboot())
+            using (Login fixedDialog = new Login(Program.duoBL.ConfigInfo.ServiceAccount,
+                NanoCredentials.CredentialProvider.GenerateSystemPassword(Program.duoBL.ConfigInfo.InstrumentID)))
             {
-                fixedDialog.InitializeGUI(maintenanceBucket, title, txt, true, btn2Txt, true, btn4Txt);
+                fixedDialog.InitializeGUI(title, txt, true, btn2Txt, true, btn4Txt);
                 fixedDialog.ShowDialog(this);
             }
         }

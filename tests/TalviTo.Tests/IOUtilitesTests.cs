@@ -68,11 +68,14 @@ namespace TalviTo.Tests
         [Fact]
         public void WithoutScriptHubControlGivesMinusThreeAndNoDriveIsFound()
         {
-            string probe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UsbControlProbe.exe");
-            string[] output = ProgramRunner.Run("mono", "\"" + probe + "\" \"Maker's\" disable").Split('\n');
-            Assert.Equal("-3", output[0].Trim());
-            Assert.Equal("Cannot find usb control", output[1].Trim());
-            Assert.Equal("False", output[2].Trim());
+            ProgramRunner.InProgram(GetType(), nameof(WithoutScript));
+        }
+
+        public static void WithoutScript()
+        {
+            Assert.Equal("-3", USBControl.Instance.ControlUSBHub(true, "Maker's"));
+            Assert.Equal("Cannot find usb control", USBControl.Instance.Error);
+            Assert.False(USBControl.Instance.FindUSBDrive());
         }
     }
 }

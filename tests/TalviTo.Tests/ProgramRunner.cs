@@ -1,4 +1,7 @@
+using System;
 using System.Diagnostics;
+using System.IO;
+using Xunit;
 
 namespace TalviTo.Tests
 {
@@ -12,6 +15,24 @@ namespace TalviTo.Tests
                 string output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit();
                 return output;
+            }
+        }
+
+        /// <summary>
+        /// Runs the public static method as the program ProgramHost, so the code under test has
+        /// an entry program as it has when its users run it; fails with what the method threw.
+        /// </summary>
+        public static void InProgram(Type type, string method)
+        {
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
+            var info = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" {2} {3}",
+                Path.Combine(folder, "ProgramHost.exe"), type.Assembly.Location, type.FullName, method))
+            { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process process = Process.Start(info))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                Assert.True(process.ExitCode == 0, output);
             }
         }
     }

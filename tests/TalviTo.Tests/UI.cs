@@ -91,6 +91,33 @@ namespace TalviTo.Tests
             }
         }
 
+        /// <summary>
+        /// When a dialog of that type shows (from a modal call made after this), runs the action on
+        /// it, then closes it if the action left it open.
+        /// </summary>
+        public static void OnDialog<T>(Action<T> action) where T : Form
+        {
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (sender, e) =>
+            {
+                T dialog = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (dialog == null)
+                    return;
+                timer.Stop();
+                timer.Dispose();
+                try
+                {
+                    action(dialog);
+                }
+                finally
+                {
+                    if (dialog.Visible)
+                        dialog.Close();
+                }
+            };
+            timer.Start();
+        }
+
         public static void Pump(int milliseconds)
         {
             WaitFor(() => false, milliseconds);
