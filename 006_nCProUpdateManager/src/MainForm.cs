@@ -21,7 +21,7 @@ namespace nCProUpdateManager
         private uctlStartUpdateScreen ucStart;
         private uctlUpdateProgressScreen ucProgress;
 
-        private const string eventSource = "nCounterProUpdateManager";
+        private const string eventSource = "nCProUpdateManager";
         private const string eventLogName = "Application";
 
         

@@ -35,9 +35,8 @@ namespace nCProUpdateManager
                 // value is missing, null is returned and the lookup runs again on the next call.
                 if (AuditHelperDatabase == null)
                 {
-                    // Opens the local machine's hive through the remote API, using this machine's
-                    // own name.
-                    using (RegistryKey hklm = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, Environment.MachineName))
+                    // Opens the local machine's hive in its 64-bit view.
+                    using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
                     using (RegistryKey lopFolderKeyDA = hklm.OpenSubKey(RegKeyFoldersDA))
                     {
                         if (lopFolderKeyDA != null)
@@ -68,15 +67,15 @@ namespace nCProUpdateManager
         public void AddEvent(AuditType UpdateAuditType, Dictionary<string, string> details)
         {
             // Any AuditType outside the two handled cases is logged as a software update.
-            EventTypes AuditEventType = EventTypes.SYSTEM_UPDATE_SW;
+            EventTypes AuditEventType = EventTypes.SoftwareUpdate;
             Error = string.Empty;
             switch (UpdateAuditType)
             {
                 case AuditType.SystemRestart:
-                    AuditEventType = EventTypes.SYSTEM_RESTART;
+                    AuditEventType = EventTypes.SystemRestart;
                     break;
                 case AuditType.SoftwareUpdate:
-                    AuditEventType = EventTypes.SYSTEM_UPDATE_SW;
+                    AuditEventType = EventTypes.SoftwareUpdate;
                     break;
             }
             try

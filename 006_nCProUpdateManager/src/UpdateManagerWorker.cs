@@ -884,7 +884,7 @@ namespace nCProUpdateManager
             try
             {
                 // open the registry key
-                localKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, Environment.MachineName);
+                localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
 
                 localMachineKey = localKey.OpenSubKey(swVersionKey);
 
@@ -946,7 +946,7 @@ namespace nCProUpdateManager
             try
             {
                 // open the registry key
-                localKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, Environment.MachineName);
+                localKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64);
 
                 localMachineKey = localKey.OpenSubKey(swVersionKey, true);
                 if (localMachineKey != null)

@@ -54,9 +54,9 @@ namespace nCProUpdateManager
 
             try
             {
-                // Opens the local machine's hive by name. The key path names the 32-bit registry
-                // view directly, so the same values are read whatever the process bitness.
-                using (var key = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Environment.MachineName).OpenSubKey(packageReg))
+                // Opens the local machine's hive in its 64-bit view. The key path names the 32-bit
+                // registry view directly, so the same values are read whatever the process bitness.
+                using (var key = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64).OpenSubKey(packageReg))
                 {
                     if (key != null)
                     {
@@ -164,7 +164,7 @@ namespace nCProUpdateManager
         {
             try
             {
-                using (var key = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Environment.MachineName).OpenSubKey(packageReg))
+                using (var key = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64).OpenSubKey(packageReg))
                 {
                     if (key != null)
                     {

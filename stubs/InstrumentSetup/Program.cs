@@ -2,6 +2,9 @@
 // folders that the programs read, in a working folder.
 //   InstrumentSetup.exe dualuse <folder>   the Dual Use manager's x5 System configuration, with
 //                                          the stand-in IVD and RUO applications in <folder>
+//   InstrumentSetup.exe updatemanager <folder> <dualusemanager folder>
+//                                          the same, and the Dual Use manager where the Update
+//                                          Manager starts it on exit
 using System;
 using System.IO;
 using Microsoft.Win32;
@@ -10,13 +13,19 @@ static class Program
 {
     static int Main(string[] args)
     {
-        if (args.Length != 2 || args[0] != "dualuse")
+        if (args.Length == 2 && args[0] == "dualuse")
         {
-            Console.Error.WriteLine("usage: InstrumentSetup.exe dualuse <folder>");
-            return 2;
+            SetupDualUse(Path.GetFullPath(args[1]));
+            return 0;
         }
-        SetupDualUse(Path.GetFullPath(args[1]));
-        return 0;
+        if (args.Length == 3 && args[0] == "updatemanager")
+        {
+            SetupDualUse(Path.GetFullPath(args[1]));
+            SetupDualUseManager(Path.GetFullPath(args[1]), args[2]);
+            return 0;
+        }
+        Console.Error.WriteLine("usage: InstrumentSetup.exe dualuse <folder> | updatemanager <folder> <dualusemanager folder>");
+        return 2;
     }
 
     static void SetupDualUse(string folder)
@@ -43,5 +52,23 @@ static class Program
             }
         }
         Console.WriteLine("Dual Use configuration written; applications in {0}", folder);
+    }
+
+    /// <summary>
+    /// The Update Manager starts C:\TalviTo\DualUse\Bin\dualusemanager.exe. Mono checks that
+    /// /TalviTo/DualUse/Bin/dualusemanager.exe exists, then runs the file named with backslashes in
+    /// the working folder, loading its assemblies from there: the program goes to both, with the
+    /// files beside it copied into the working folder.
+    /// </summary>
+    static void SetupDualUseManager(string folder, string programFolder)
+    {
+        foreach (string file in Directory.GetFiles(programFolder))
+            if (Path.GetFileName(file) != "dualusemanager.exe")
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)), true);
+        string program = Path.Combine(programFolder, "dualusemanager.exe");
+        File.Copy(program, Path.Combine(folder, @"C:\TalviTo\DualUse\Bin\dualusemanager.exe"), true);
+        Directory.CreateDirectory("/TalviTo/DualUse/Bin");
+        File.Copy(program, "/TalviTo/DualUse/Bin/dualusemanager.exe", true);
+        Console.WriteLine("Dual Use manager placed where the Update Manager starts it");
     }
 }

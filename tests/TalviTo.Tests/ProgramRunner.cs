@@ -28,11 +28,22 @@ namespace TalviTo.Tests
             var info = new ProcessStartInfo("mono", string.Format("\"{0}\" \"{1}\" {2} {3}",
                 Path.Combine(folder, "ProgramHost.exe"), type.Assembly.Location, type.FullName, method))
             { UseShellExecute = false, RedirectStandardOutput = true };
-            using (Process process = Process.Start(info))
+            // The event log is real, as the start commands make it.
+            string eventLog = Path.Combine(Path.GetTempPath(), "eventlog" + Guid.NewGuid().ToString("N"));
+            info.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = "local:" + eventLog;
+            try
             {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                Assert.True(process.ExitCode == 0, output);
+                using (Process process = Process.Start(info))
+                {
+                    string output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    Assert.True(process.ExitCode == 0, output);
+                }
+            }
+            finally
+            {
+                if (Directory.Exists(eventLog))
+                    Directory.Delete(eventLog, true);
             }
         }
     }

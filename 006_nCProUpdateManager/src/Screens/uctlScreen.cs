@@ -1,0 +1,165 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace nCProUpdateManager
+{
+    /// <summary>
+    /// What the Update Manager's screens share: the area under the form's header and a row of
+    /// buttons along the bottom, the last of which leaves the screen (ExitButtonClicked).
+    /// </summary>
+    public class uctlScreen : UserControl
+    {
+        public const int HeaderHeight = 121;
+        private int m_Buttons;
+
+        public event EventHandler ExitButtonClicked;
+
+        protected uctlScreen(string exitText)
+        {
+            Location = new Point(0, HeaderHeight);
+            Size = new Size(640, 480 - HeaderHeight);
+            BackColor = Color.White;
+            Font = new Font("Segoe UI", 12F);
+            ExitButton = AddButton("btnExit", exitText, (sender, e) => ExitButtonClicked?.Invoke(this, e));
+        }
+
+        protected Button ExitButton { get; private set; }
+
+        /// <summary>
+        /// Fills the form below its header (y 121 of 480), whatever scale the form took.
+        /// </summary>
+        protected override void OnParentChanged(EventArgs e)
+        {
+            base.OnParentChanged(e);
+            if (Parent == null)
+                return;
+            Parent.Resize += (sender, args) => FitParent();
+            FitParent();
+        }
+
+        private void FitParent()
+        {
+            int top = Parent.ClientSize.Height * HeaderHeight / 480;
+            Bounds = new Rectangle(0, top, Parent.ClientSize.Width, Parent.ClientSize.Height - top);
+        }
+
+        /// <summary>
+        /// The area above the buttons; a control placed there with AddContent follows the size.
+        /// </summary>
+        protected Rectangle ContentArea
+        {
+            get { return new Rectangle(12, 4, Width - 24, Height - 70); }
+        }
+
+        protected void AddContent(Control content)
+        {
+            content.Bounds = ContentArea;
+            content.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            Controls.Add(content);
+        }
+
+        /// <summary>
+        /// Adds a button to the row, right to left: the exit button sits at the right.
+        /// </summary>
+        protected Button AddButton(string name, string text, EventHandler click)
+        {
+            Button button = new Button();
+            button.Name = name;
+            button.Text = text;
+            button.Size = new Size(128, 50);
+            button.Location = new Point(Width - 12 - (++m_Buttons) * 134 + 6, Height - 58);
+            button.FlatStyle = FlatStyle.Flat;
+            button.BackColor = Color.FromArgb(0, 92, 186);
+            button.ForeColor = Color.White;
+            button.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+            button.Click += click;
+            Controls.Add(button);
+            return button;
+        }
+
+        /// <summary>
+        /// Runs the action on the UI thread, as callers may be on a worker thread.
+        /// </summary>
+        protected void OnUIThread(Action action)
+        {
+            if (InvokeRequired)
+                Invoke(action);
+            else
+                action();
+        }
+    }
+
+    /// <summary>
+    /// A screen that reports progress in a status box; its exit button cancels.
+    /// </summary>
+    public class uctlStatusScreen : uctlScreen
+    {
+        private readonly TextBox txtStatus = new TextBox();
+
+        protected uctlStatusScreen(string exitText) : base(exitText)
+        {
+            txtStatus.Name = "txtStatus";
+            txtStatus.Multiline = true;
+            txtStatus.ReadOnly = true;
+            txtStatus.ScrollBars = ScrollBars.Vertical;
+            txtStatus.BackColor = Color.White;
+            AddContent(txtStatus);
+        }
+
+        protected void SetStatusText(string text)
+        {
+            OnUIThread(() => txtStatus.Text = text + Environment.NewLine);
+        }
+
+        public void AppendStatusMsg(string text)
+        {
+            OnUIThread(() => txtStatus.AppendText(text + Environment.NewLine));
+        }
+
+        public void AppendNewLine()
+        {
+            AppendStatusMsg("");
+        }
+
+        public void EnableCancelBtn()
+        {
+            OnUIThread(() => ExitButton.Enabled = true);
+        }
+
+        public void DisableCancelBtn()
+        {
+            OnUIThread(() => ExitButton.Enabled = false);
+        }
+    }
+
+    /// <summary>
+    /// A status screen with a Continue button that is enabled when the next step can start.
+    /// </summary>
+    public class uctlContinueScreen : uctlStatusScreen
+    {
+        private readonly Button btnContinue;
+
+        public event EventHandler ContinueButtonClicked;
+
+        protected uctlContinueScreen() : base("Cancel")
+        {
+            btnContinue = AddButton("btnContinue", "Continue", (sender, e) => ContinueButtonClicked?.Invoke(this, e));
+        }
+
+        public void SetStatus(string text)
+        {
+            SetStatusText(text);
+        }
+
+        public void EnableContinueBtn()
+        {
+            OnUIThread(() => btnContinue.Enabled = true);
+        }
+
+        public void DisableContinueBtn()
+        {
+            OnUIThread(() => btnContinue.Enabled = false);
+        }
+    }
+}
