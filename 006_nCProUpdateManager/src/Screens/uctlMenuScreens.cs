@@ -66,8 +66,7 @@ namespace nCProUpdateManager
         {
             lblVersion.Name = "lblVersion";
             lblVersion.AutoSize = true;
-            lblVersion.Location = new Point(12, Height - 44);
-            lblVersion.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+            lblVersion.Dock = DockStyle.Bottom;
             Controls.Add(lblVersion);
         }
 

@@ -11,16 +11,20 @@ namespace nCProUpdateManager
     public class uctlScreen : UserControl
     {
         public const int HeaderHeight = 121;
-        private int m_Buttons;
+        private readonly FlowLayoutPanel pnlButtons = new FlowLayoutPanel();
 
         public event EventHandler ExitButtonClicked;
 
         protected uctlScreen(string exitText)
         {
-            Location = new Point(0, HeaderHeight);
             Size = new Size(640, 480 - HeaderHeight);
             BackColor = Color.White;
             Font = new Font("Segoe UI", 12F);
+            pnlButtons.Dock = DockStyle.Bottom;
+            pnlButtons.Height = 64;
+            pnlButtons.FlowDirection = FlowDirection.RightToLeft;
+            pnlButtons.Padding = new Padding(6);
+            Controls.Add(pnlButtons);
             ExitButton = AddButton("btnExit", exitText, (sender, e) => ExitButtonClicked?.Invoke(this, e));
         }
 
@@ -45,22 +49,7 @@ namespace nCProUpdateManager
         }
 
         /// <summary>
-        /// The area above the buttons; a control placed there with AddContent follows the size.
-        /// </summary>
-        protected Rectangle ContentArea
-        {
-            get { return new Rectangle(12, 4, Width - 24, Height - 70); }
-        }
-
-        protected void AddContent(Control content)
-        {
-            content.Bounds = ContentArea;
-            content.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
-            Controls.Add(content);
-        }
-
-        /// <summary>
-        /// Adds a button to the row, right to left: the exit button sits at the right.
+        /// Adds a button to the row along the bottom, right to left: the exit button sits at the right.
         /// </summary>
         protected Button AddButton(string name, string text, EventHandler click)
         {
@@ -68,14 +57,22 @@ namespace nCProUpdateManager
             button.Name = name;
             button.Text = text;
             button.Size = new Size(128, 50);
-            button.Location = new Point(Width - 12 - (++m_Buttons) * 134 + 6, Height - 58);
             button.FlatStyle = FlatStyle.Flat;
             button.BackColor = Color.FromArgb(0, 92, 186);
             button.ForeColor = Color.White;
-            button.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             button.Click += click;
-            Controls.Add(button);
+            pnlButtons.Controls.Add(button);
             return button;
+        }
+
+        /// <summary>
+        /// Puts the control in the area above the buttons.
+        /// </summary>
+        protected void AddContent(Control content)
+        {
+            content.Dock = DockStyle.Fill;
+            Controls.Add(content);
+            content.BringToFront();
         }
 
         /// <summary>
