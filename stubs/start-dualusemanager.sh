@@ -9,4 +9,4 @@ work=$(mkdir -p "${1:-$root/run/dualuse}" && cd "${1:-$root/run/dualuse}" && pwd
 mono "$root/stubs/InstrumentSetup/bin/Debug/net48/InstrumentSetup.exe" dualuse "$work"
 cd "$work"
 export PATH="$root/stubs/commands:$PATH"
-exec xvfb-run -a mono "$root/002_TalviToDualUse/bin/Debug/net48/dualusemanager.exe"
+exec xvfb-run -a -s "-screen 0 1024x768x24 -noreset" mono "$root/002_TalviToDualUse/bin/Debug/net48/dualusemanager.exe"

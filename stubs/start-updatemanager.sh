@@ -16,4 +16,4 @@ echo "INSERT INTO systeminfo (name, softwareversion, type) VALUES (:'system', '1
 cd "$work"
 export PATH="$root/stubs/commands:$PATH"
 export MONO_EVENTLOG_TYPE="local:$work/eventlog"
-exec xvfb-run -a mono "$program"
+exec xvfb-run -a -s "-screen 0 1024x768x24 -noreset" mono "$program"

@@ -46,10 +46,15 @@ static class Program
             key.SetValue("Publisher", "TalviTo");
             key.SetValue("DisplayVersion", FileVersionInfo.GetVersionInfo(self).FileVersion);
         }
-        // The cache copy is started as C:\ProgramData\...: Mono looks for /ProgramData/... and runs
-        // the file of the Windows name in the working folder.
+        // The Update Manager starts the cache copy as "C:\ProgramData\Package Cache\...", quoted. On
+        // Mono that starts the program ""C:/ProgramData/Package in the working folder with the rest
+        // as arguments, so a launcher there runs the cached copy's uninstall.
         Copy(self, Cache);
-        Copy(self, "/" + Cache.Substring(3).Replace('\\', '/'));
+        string launcher = @"""""C:/ProgramData/Package";
+        Directory.CreateDirectory(Path.GetDirectoryName(launcher));
+        File.WriteAllText(launcher, "#!/bin/sh\nexec mono '" + Path.GetFullPath(Cache) + "' /uninstall\n");
+        using (Process chmod = Process.Start("chmod", "+x " + launcher.Replace("\"", "\\\"")))
+            chmod.WaitForExit();
         return 0;
     }
 

@@ -10,10 +10,11 @@ namespace TalviTo.Tests
     public sealed class TempFolder : IDisposable
     {
         private readonly string previous = Directory.GetCurrentDirectory();
-        public string Path { get; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "talvito" + Guid.NewGuid().ToString("N"));
+        public string Path { get; }
 
-        public TempFolder()
+        public TempFolder(string path = null)
         {
+            Path = path ?? System.IO.Path.Combine(System.IO.Path.GetTempPath(), "talvito" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path);
             Directory.SetCurrentDirectory(Path);
         }

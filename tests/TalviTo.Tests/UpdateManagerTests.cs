@@ -24,17 +24,18 @@ namespace TalviTo.Tests
         private const string UninstallKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{0c8d2a51-0000-4000-8000-000000000001}";
         private static TempFolder folder;
 
-        internal static MainForm Start()
+        internal static MainForm Start(Action<string> prepare = null, string path = null)
         {
-            folder = new TempFolder();
+            folder = new TempFolder(path);
             string standIn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StandInApplication.exe");
-            if (File.Exists(DUMCheckedPath))
+            if (File.Exists(DUMCheckedPath) && !File.Exists(DUMCheckedPath + ".saved"))
                 File.Move(DUMCheckedPath, DUMCheckedPath + ".saved");
             Directory.CreateDirectory(Path.GetDirectoryName(DUMCheckedPath));
-            File.Copy(standIn, DUMCheckedPath);
-            File.Copy(standIn, DUMPath);
+            File.Copy(standIn, DUMCheckedPath, true);
+            File.Copy(standIn, DUMPath, true);
             Environment.SetEnvironmentVariable("STUB_COMMAND_LOG", Path.Combine(folder.Path, "commands.log"));
             Environment.SetEnvironmentVariable("PATH", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
+            prepare?.Invoke(folder.Path);
             var form = new MainForm();
             form.Show();
             Application.DoEvents();
