@@ -22,7 +22,7 @@ namespace TalviTo.Tests
             logs.Dispose();
         }
 
-        private static object Query(string sql, string parameter)
+        internal static object Query(string sql, string parameter)
         {
             using (var connection = new NpgsqlConnection(ConnectionString))
             using (var command = new NpgsqlCommand(sql, connection))

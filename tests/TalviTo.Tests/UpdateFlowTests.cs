@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using nCProUpdateManager;
-using Npgsql;
 using Xunit;
 
 namespace TalviTo.Tests
@@ -18,7 +17,6 @@ namespace TalviTo.Tests
         private const string Manifest = @"C:\TalviTo\InstallShell\Installer\SWManifest_DA.json";
         private const string PayloadFolder = @"C:\TalviTo\InstallShell/Installer";
         private const string PackageKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{5b0c5e1a-2f4d-4c8e-9a57-6d3e1f2a7c90}";
-        private const string Database = "Host=localhost;Database=lifescience;Username=talvito;Password=talvito";
         private static readonly string Payload = Path.Combine("usb", "Installer", "payload");
 
         private static MainForm Start(Action<string> payload = null, string path = null)
@@ -41,13 +39,7 @@ namespace TalviTo.Tests
 
         private static object Sql(string sql, string parameter)
         {
-            using (var connection = new NpgsqlConnection(Database))
-            using (var command = new NpgsqlCommand(sql, connection))
-            {
-                command.Parameters.AddWithValue("p", parameter);
-                connection.Open();
-                return command.ExecuteScalar();
-            }
+            return DatabaseManagerTests.Query(sql, parameter);
         }
 
         private static string Status(Control screen)
@@ -198,7 +190,7 @@ namespace TalviTo.Tests
 
                 Assert.Equal("2.0.0.0", LSVersion());
                 Assert.Equal("2.0.0.0", Sql("SELECT softwareversion FROM systeminfo WHERE name = @p", Environment.MachineName));
-                string audit = (string)Sql("SELECT details FROM eventlog WHERE type = 16 AND createtime >= '" + before.ToString("yyyy-MM-dd HH:mm:ss") + "' AND details LIKE @p", "%2.0.0.0%");
+                string audit = (string)Sql("SELECT details FROM eventlog WHERE type = 16 AND createtime >= @p::timestamp ORDER BY id DESC LIMIT 1", before.ToString("yyyy-MM-dd HH:mm:ss"));
                 Assert.Contains("<SWUpdateStatus>Success</SWUpdateStatus>", audit);
                 Assert.Contains("CorePatch.msi:2.0.0.0", audit);
 

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using nCProUpdateManager;
-using Npgsql;
 using Xunit;
 
 namespace TalviTo.Tests
@@ -159,13 +158,8 @@ namespace TalviTo.Tests
                 Assert.True(UI.WaitFor(() => File.Exists("commands.log")));
                 Assert.Equal("shutdown /r /t 0", File.ReadAllText("commands.log").Trim());
                 Assert.False(File.Exists(Path.ChangeExtension(DUMPath, ".started")));
-                using (var connection = new NpgsqlConnection("Host=localhost;Database=lifescience;Username=talvito;Password=talvito"))
-                using (var command = new NpgsqlCommand("SELECT count(*) FROM eventlog WHERE type = 14 AND createtime >= @since AND details LIKE '<details>%'", connection))
-                {
-                    command.Parameters.AddWithValue("since", before);
-                    connection.Open();
-                    Assert.Equal(1L, command.ExecuteScalar());
-                }
+                Assert.Equal(1L, DatabaseManagerTests.Query("SELECT count(*) FROM eventlog WHERE type = 14 AND createtime >= @p::timestamp AND details LIKE '<details>%'",
+                    before.ToString("yyyy-MM-dd HH:mm:ss")));
             }
             finally { End(); }
         }

@@ -101,16 +101,11 @@ namespace nCProUpdateManager
     /// </summary>
     public class uctlReleaseNotesScreen : uctlScreen
     {
-        private readonly TextBox txtNotes = new TextBox();
+        private readonly TextBox txtNotes;
 
         public uctlReleaseNotesScreen() : base("Back")
         {
-            txtNotes.Name = "txtNotes";
-            txtNotes.Multiline = true;
-            txtNotes.ReadOnly = true;
-            txtNotes.ScrollBars = ScrollBars.Vertical;
-            txtNotes.BackColor = Color.White;
-            AddContent(txtNotes);
+            txtNotes = AddTextContent("txtNotes");
         }
 
         public void SetNotesText(string[] lines)

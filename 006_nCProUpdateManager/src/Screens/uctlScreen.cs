@@ -76,6 +76,21 @@ namespace nCProUpdateManager
         }
 
         /// <summary>
+        /// Puts a read-only text box of several lines in the area above the buttons.
+        /// </summary>
+        protected TextBox AddTextContent(string name)
+        {
+            TextBox text = new TextBox();
+            text.Name = name;
+            text.Multiline = true;
+            text.ReadOnly = true;
+            text.ScrollBars = ScrollBars.Vertical;
+            text.BackColor = Color.White;
+            AddContent(text);
+            return text;
+        }
+
+        /// <summary>
         /// Runs the action on the UI thread, as callers may be on a worker thread.
         /// </summary>
         protected void OnUIThread(Action action)
@@ -92,16 +107,11 @@ namespace nCProUpdateManager
     /// </summary>
     public class uctlStatusScreen : uctlScreen
     {
-        private readonly TextBox txtStatus = new TextBox();
+        private readonly TextBox txtStatus;
 
         protected uctlStatusScreen(string exitText) : base(exitText)
         {
-            txtStatus.Name = "txtStatus";
-            txtStatus.Multiline = true;
-            txtStatus.ReadOnly = true;
-            txtStatus.ScrollBars = ScrollBars.Vertical;
-            txtStatus.BackColor = Color.White;
-            AddContent(txtStatus);
+            txtStatus = AddTextContent("txtStatus");
         }
 
         protected void SetStatusText(string text)
