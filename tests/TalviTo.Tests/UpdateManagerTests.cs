@@ -34,6 +34,9 @@ namespace TalviTo.Tests
             File.Copy(standIn, DUMPath, true);
             Environment.SetEnvironmentVariable("STUB_COMMAND_LOG", Path.Combine(folder.Path, "commands.log"));
             Environment.SetEnvironmentVariable("PATH", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "stubs") + ":" + Environment.GetEnvironmentVariable("PATH"));
+            // No update is left in progress from an earlier run of this machine.
+            if (path == null)
+                Registry.LocalMachine.DeleteSubKeyTree(InstrumentSetup.InstallShellKey, false);
             prepare?.Invoke(folder.Path);
             var form = new MainForm();
             form.Show();
