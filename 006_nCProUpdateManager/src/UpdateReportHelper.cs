@@ -22,7 +22,7 @@ namespace nCProUpdateManager
     /// </summary>
     public class UpdateReport
     {
-        public const string FileName = "UpdateReport.txt";
+        private const string FileName = "UpdateReport.txt";
         private readonly List<ReportItem> m_Items = new List<ReportItem>();
 
         public string ReportVersion { get; set; }

@@ -7,17 +7,6 @@ namespace TalviTo.Tests
 {
     public static class ProgramRunner
     {
-        public static string Run(string program, string arguments)
-        {
-            var info = new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true };
-            using (Process process = Process.Start(info))
-            {
-                string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output;
-            }
-        }
-
         /// <summary>
         /// Runs the public static method as the program ProgramHost, so the code under test has
         /// an entry program as it has when its users run it; fails with what the method threw.

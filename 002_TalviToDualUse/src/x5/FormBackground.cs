@@ -10,7 +10,7 @@ namespace TalviTo.x5.GUI.Controls
     /// </summary>
     public class x5FormBackground : Control
     {
-        public const int TitleHeight = 80;
+        private const int TitleHeight = 80;
         private string m_TitleText = "";
 
         public x5FormBackground()

@@ -10,7 +10,7 @@ namespace nCProUpdateManager
     /// </summary>
     public class uctlScreen : UserControl
     {
-        public const int HeaderHeight = 121;
+        private const int HeaderHeight = 121;
         private readonly FlowLayoutPanel pnlButtons = new FlowLayoutPanel();
 
         public event EventHandler ExitButtonClicked;
