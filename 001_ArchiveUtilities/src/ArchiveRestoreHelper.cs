@@ -61,7 +61,9 @@ namespace ArchiveUtilities
                             continue;
                         // Entries keep the folder path without its drive, as ExtractDirectory reads them.
                         string pathInArchive = location.Contains(":\\") ? location.Substring(location.IndexOf(":\\") + 2) : location;
-                        zip.AddSelectedFiles("name = " + directory.FileFilter, location, pathInArchive, directory.Recursive);
+                        // The manifest's *.* is every file, as Directory.GetFiles reads it; DotNetZip's *.* wants a dot.
+                        string filter = directory.FileFilter == "*.*" ? "*" : directory.FileFilter;
+                        zip.AddSelectedFiles("name = " + filter, location, pathInArchive, directory.Recursive);
                     }
                     zip.Save(archiveFile);
                 }

@@ -42,7 +42,9 @@ namespace TalviTo.DualUse
         {
             SystemConfiguration config = new SystemConfiguration();
             bool configRead = config.Read();
-            DualUseBL.StringResources = StringTable.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, StringTable.FileName));
+            // Without the string table the screens keep their designer texts.
+            string strings = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, StringTable.FileName);
+            DualUseBL.StringResources = File.Exists(strings) ? StringTable.Load(strings) : null;
             duoBL = new DualUseBL(config);
             if (!configRead)
                 duoBL.WriteToLog(MessageLogType.Error, config.Error, "Initialize");

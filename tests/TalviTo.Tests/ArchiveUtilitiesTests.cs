@@ -280,6 +280,7 @@ namespace TalviTo.Tests
                     File.Copy(shipped, manifest);
                     folder.Write("C:\\TalviTo\\ncounter/Settings/settings.ini", "[a]");
                     folder.Write("C:\\nswdac/policy.cip", "p");
+                    folder.Write("C:\\nswdac/README", "r");
                     SettingsHelper.WriteRegistryValue("[HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\TalviTo\\testarchive]", "\"Mode\"", "\"Fast\"");
 
                     Assert.True(ArchiveRestoreHelper.createDefaultArchive(), ArchiveRestoreHelper.Error);
@@ -290,6 +291,7 @@ namespace TalviTo.Tests
                         Assert.Contains("savedRegistry.reg", names);
                         Assert.Contains("TalviTo/ncounter/Settings/settings.ini", names);
                         Assert.Contains("nswdac/policy.cip", names);
+                        Assert.Contains("nswdac/README", names);
                     }
                 }
                 finally

@@ -150,7 +150,7 @@ namespace TalviTo.Tests
         }
 
         [Fact]
-        public void SystemInfoShowsIdAndVersionsOrTheError() { ProgramRunner.InProgram(GetType(), nameof(SystemInfoScenario)); }
+        public void SystemInfoShowsIdAndVersions() { ProgramRunner.InProgram(GetType(), nameof(SystemInfoScenario)); }
 
         public static void SystemInfoScenario()
         {
@@ -162,19 +162,50 @@ namespace TalviTo.Tests
                     .Select(name => UI.Find<Label>(dialog, name).Text).ToArray());
                 UI.Click(UI.Find<Control>(form, "nanoOptionButtonVersion"));
                 Assert.Equal(new[] { "Instrument ID: DUO-T1", "Diagnostics (IVD) Version:", "1.0.0.0", "Life Sciences (RUO) Version:", "1.0.0.0" }, texts);
+            }
+            finally { End(); }
+        }
 
-                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(SystemConfiguration.RegKey, true))
-                    key.DeleteSubKeyTree("Scanner");
+        [Fact]
+        public void SystemInfoNamesAMissingApplicationOrConfiguration() { ProgramRunner.InProgram(GetType(), nameof(SystemInfoMissingScenario)); }
+
+        public static void SystemInfoMissingScenario()
+        {
+            var form = Start(scannerPath: "");
+            try
+            {
+                string[] shown = null;
+                UI.OnDialog<InfoDialog>(dialog => shown = new[] { dialog.ErrorCodeText, dialog.TitleText, dialog.BodyText });
+                UI.Click(UI.Find<Control>(form, "nanoOptionButtonVersion"));
+                Assert.Equal(new[] { "ApplicationNotConfigured", "Life Sciences Launch Failed", "The Scanner application is not configured." }, shown);
+                Assert.Contains("Failed to get RUO application information.", ManagerLog());
+
+                Registry.LocalMachine.DeleteSubKeyTree(SystemConfiguration.RegKey);
                 Program.Initialize();
                 form = new MainForm();
                 form.Show();
-                string title = null;
-                UI.OnDialog<InfoDialog>(dialog => title = dialog.TitleText);
+                UI.OnDialog<InfoDialog>(dialog => shown = new[] { dialog.ErrorCodeText, dialog.BodyText });
                 UI.Click(UI.Find<Control>(form, "nanoOptionButtonVersion"));
-                Assert.Equal("Life Sciences Launch Failed", title);
-                Assert.Contains("Failed to get RUO application information.", ManagerLog());
+                Assert.Equal(new[] { "ConfigurationMissing", @"The x5 System registry key Software\WOW6432Node\TalviTo\x5\System is missing." }, shown);
             }
             finally { End(); }
+        }
+
+        [Fact]
+        public void MainScreenStartsWithoutTheStringTable() { ProgramRunner.InProgram(GetType(), nameof(NoStringTableScenario)); }
+
+        public static void NoStringTableScenario()
+        {
+            string strings = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, StringTable.FileName);
+            File.Move(strings, strings + ".aside");
+            try
+            {
+                var form = Start();
+                Assert.True(form.Visible);
+                Assert.Equal("TalviTo® ", UI.Find<Label>(form, "labelDiagnostics").Text);
+                End();
+            }
+            finally { File.Move(strings + ".aside", strings); }
         }
 
         [Fact]

@@ -16,6 +16,7 @@ namespace TalviTo.DualUse.BL
         public DualUseBL(SystemConfiguration configInfo)
         {
             ConfigInfo = configInfo;
+            SetConfigurationError();
         }
 
         public static StringTable StringResources { get; set; }
@@ -64,10 +65,27 @@ namespace TalviTo.DualUse.BL
             {
                 return Fail(ErrorID.ApplicationLaunchFailed, string.Format("Failed to start {0} - {1}", application.ApplicationPath, ex.Message));
             }
-            ErrorID = ErrorID.None;
-            Error = null;
+            SetConfigurationError();
             WriteToLog(MessageLogType.infoLog, "Started " + application.ApplicationPath, "RunApplication");
             return true;
+        }
+
+        /// <summary>
+        /// The fault the configuration stands in, which System Info reports: a configuration that
+        /// could not be read, else the first application without an entry; None when neither.
+        /// </summary>
+        private void SetConfigurationError()
+        {
+            ErrorID = ConfigInfo.Error == null ? ErrorID.None : ErrorID.ConfigurationMissing;
+            Error = ConfigInfo.Error;
+            foreach (SystemType sysType in Enum.GetValues(typeof(SystemType)))
+            {
+                if (ErrorID == ErrorID.None && ConfigInfo.SystemDualUseData.GetSystemData(sysType) == null)
+                {
+                    ErrorID = ErrorID.ApplicationNotConfigured;
+                    Error = string.Format("The {0} application is not configured.", sysType);
+                }
+            }
         }
 
         private bool Fail(ErrorID errorID, string error)
