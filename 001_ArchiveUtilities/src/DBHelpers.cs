@@ -16,9 +16,10 @@ namespace ArchiveUtilities
 
             try
             {
-                if (!ExistsDatabase(sqlServer, database, user, pwd, ref err))
+                string existsErr = String.Empty;
+                if (!ExistsDatabase(sqlServer, database, user, pwd, ref existsErr))
                 {
-                    err = String.Format("Database '{0}' doesn't exists.", database);
+                    err = String.IsNullOrEmpty(existsErr) ? String.Format("Database '{0}' doesn't exists.", database) : existsErr;
                     return false;
                 }
 
@@ -302,7 +303,7 @@ namespace ArchiveUtilities
             err = string.Format("{0}: {1}", hdr, ex.Message);
 
             ex = ex.InnerException;
-            if (null != ex)
+            while (null != ex)
             {
                 err = string.Format("{0}: {1}", hdr, ex.Message);
                 ex = ex.InnerException;

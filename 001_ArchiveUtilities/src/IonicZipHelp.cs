@@ -31,9 +31,9 @@ namespace ArchiveUtilities
             string source, string destination, string filter,
             ExtractExistingFileAction mode, bool recursive)
         {
-            string cleanSource = source.Replace("c:\\", "");
+            string cleanSource = source.Replace("c:\\", "").Replace("C:\\", "");
             
-            Regex fileFilter = new Regex(filter.Replace(".", "\\.").Replace("*", ".*"));
+            Regex fileFilter = new Regex("^" + filter.Replace(".", "\\.").Replace("*", ".*") + "$");
             if (source.Contains('*'))
             {
                 string[] arCmpSource = cleanSource.Split("\\/".ToCharArray());
@@ -50,7 +50,7 @@ namespace ArchiveUtilities
                             {
                                 if (arCmpSource[pathIdx].Contains('*'))
                                 {
-                                    Regex dirMatch = new Regex(arCmpSource[pathIdx].Replace(".", "\\.").Replace("*", ".*"));
+                                    Regex dirMatch = new Regex("^" + arCmpSource[pathIdx].Replace(".", "\\.").Replace("*", ".*") + "$");
                                     if (dirMatch.IsMatch(arDir[pathIdx]))
                                         continue;
                                     validSourceDir = false;
@@ -67,7 +67,7 @@ namespace ArchiveUtilities
                             if ( validSourceDir )
                                 if (fileFilter.IsMatch(Path.GetFileName(file.FileName)))
                                 {
-                                    file.Extract("C:\\", mode);
+                                    file.Extract(destination, mode);
                                 }
                         }
                     }
@@ -84,7 +84,7 @@ namespace ArchiveUtilities
                     {
                         if (fileFilter.IsMatch(Path.GetFileName(fileName)))
                         {
-                            file.Extract("C:\\", mode);
+                            file.Extract(destination, mode);
                         }
                     }
                 }
@@ -92,7 +92,7 @@ namespace ArchiveUtilities
             else
             {
                 filter = "name = " + filter;
-                zipedArchive.ExtractSelectedEntries(filter, cleanSource, "C:\\", mode);
+                zipedArchive.ExtractSelectedEntries(filter, cleanSource, destination, mode);
             }
         }
 
@@ -192,53 +192,55 @@ namespace ArchiveUtilities
 
         public static void UnZipFiles(string zipFileName, string outputFolder)
         {
-            ZipInputStream inputZip = new ZipInputStream(File.OpenRead(zipFileName));
-            ZipEntry ent;
-            string baseDir = Path.GetFullPath(outputFolder + "\\");
-
-            while ((ent = inputZip.GetNextEntry()) != null)
+            using (ZipInputStream inputZip = new ZipInputStream(File.OpenRead(zipFileName)))
             {
-                // Step 1 - Auto Path creation //
-                string directoryName = outputFolder;
-                string fileName = Path.GetFileName(ent.FileName);
-                if (!string.IsNullOrEmpty(directoryName))
+                ZipEntry ent;
+                string baseDir = Path.GetFullPath(outputFolder + "\\");
+
+                while ((ent = inputZip.GetNextEntry()) != null)
                 {
-                    Directory.CreateDirectory(directoryName);
-                }
-                // Step 2 //
-                if (!string.IsNullOrEmpty(fileName) && ent.FileName.IndexOf(".ini") < 0)
-                {
-                    string fullName = (outputFolder + "\\" + ent.FileName).Replace("\\ ", "\\");
-
-                    // Only entries that resolve inside the output folder are written
-                    if (!Path.GetFullPath(fullName).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
-                        continue;
-
-                    // Double-ended create dir
-                    string fileDirNameFile = Path.GetDirectoryName(fullName);
-                    if (!Directory.Exists(fileDirNameFile))
-                        Directory.CreateDirectory(fileDirNameFile);
-
-                    // Step 4 - Read and write the file contents - In this case the output location is outputFolder ... basically resulting in a copy
-                    FileStream outFile = File.Create(fullName);
-                    int size = 2048;
-                    byte[] data = new byte[2048];
-                    while (true)
+                    // Step 1 - Auto Path creation //
+                    string directoryName = outputFolder;
+                    string fileName = Path.GetFileName(ent.FileName);
+                    if (!string.IsNullOrEmpty(directoryName))
                     {
-                        size = inputZip.Read(data, 0, data.Length);
-                        if (size > 0)
+                        Directory.CreateDirectory(directoryName);
+                    }
+                    // Step 2 //
+                    if (!string.IsNullOrEmpty(fileName) && ent.FileName.IndexOf(".ini") < 0)
+                    {
+                        string fullName = (outputFolder + "\\" + ent.FileName).Replace("\\ ", "\\");
+
+                        // Only entries that resolve inside the output folder are written
+                        if (!Path.GetFullPath(fullName).StartsWith(baseDir, StringComparison.OrdinalIgnoreCase))
+                            continue;
+
+                        // Double-ended create dir
+                        string fileDirNameFile = Path.GetDirectoryName(fullName);
+                        if (!Directory.Exists(fileDirNameFile))
+                            Directory.CreateDirectory(fileDirNameFile);
+
+                        // Step 4 - Read and write the file contents - In this case the output location is outputFolder ... basically resulting in a copy
+                        using (FileStream outFile = File.Create(fullName))
                         {
-                            outFile.Write(data, 0, size);
-                        }
-                        else
-                        {
-                            break;
+                            int size = 2048;
+                            byte[] data = new byte[2048];
+                            while (true)
+                            {
+                                size = inputZip.Read(data, 0, data.Length);
+                                if (size > 0)
+                                {
+                                    outFile.Write(data, 0, size);
+                                }
+                                else
+                                {
+                                    break;
+                                }
+                            }
                         }
                     }
-                    outFile.Close();
                 }
             }
-            inputZip.Close();
         }
     } // Class closing brace
 }

@@ -351,7 +351,7 @@ public class ManifestHelper
 		info.AppendFormat("\r\nSystem {0}", Dns.GetHostName().ToUpper());
         info.AppendFormat("\r\nManifest File: {0}.\r\nArchive File {1}.", manifest, DateTime.Now);
 
-		string oldDir = Path.GetDirectoryName(manifest);
+		string oldDir = Path.GetDirectoryName(Path.GetFullPath(manifest));
 		try
 		{
             char[] invalidPathChars = Path.GetInvalidPathChars();
@@ -506,7 +506,7 @@ public class ManifestHelper
 		{
 			char[] delimiters = "\r\n\" \t".ToCharArray();
             XDocument reader = XDocument.Load(manifest);
-            Directory.SetCurrentDirectory(Path.GetDirectoryName(manifest));
+            Directory.SetCurrentDirectory(Path.GetDirectoryName(Path.GetFullPath(manifest)));
 			foreach (XElement currentTest in reader.Element("ManifestList").Elements())
 			{
                 info.AppendLine();

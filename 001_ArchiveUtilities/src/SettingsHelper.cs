@@ -106,9 +106,9 @@ namespace ArchiveUtilities
                         machine = DigitalAnalyzer;
                 }
                 else
-                    if (registryEntries.ContainsKey("[HKEY_LOCAL_MACHINE\\SOFTWARE\\TalviTo\\nCounter Prep Station\\Configuration\\InternalFlags]"))
+                    if (registryEntries.ContainsKey("[HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\TalviTo\\nCounter Prep Station\\Configuration\\InternalFlags]"))
                     {
-                        subKeys = registryEntries["[HKEY_LOCAL_MACHINE\\SOFTWARE\\TalviTo\\nCounter Prep Station\\Configuration\\InternalFlags]"];
+                        subKeys = registryEntries["[HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\TalviTo\\nCounter Prep Station\\Configuration\\InternalFlags]"];
                         if (subKeys.ContainsKey("\"RobotID\""))
                             machine = PrepStation;
                     }
@@ -235,35 +235,40 @@ namespace ArchiveUtilities
             valueName = valueName.Trim(tsc);
             value = value.Trim(tsc);
 
-            // See if works as dword
-            if (value.StartsWith("dword:"))
+            try
             {
-                value = value.Substring(6);
-                UInt32 newValue;
-                if (UInt32.TryParse(value, numStyle, null, out newValue))
-                    keyPointer.SetValue(valueName, newValue, RegistryValueKind.DWord);
+                // See if works as dword
+                if (value.StartsWith("dword:"))
+                {
+                    value = value.Substring(6);
+                    UInt32 newValue;
+                    if (UInt32.TryParse(value, numStyle, null, out newValue))
+                        keyPointer.SetValue(valueName, newValue, RegistryValueKind.DWord);
+                    else
+                        throw new Exception("Invalid dword registry value (" + keyPointer.ToString() + "\\" + valueName + ")");
+                }
+                else if (value.StartsWith("hex:"))
+                {
+                    value = value.Substring(4);
+                    Byte[] newValue;
+                    String[] aSplit = value.Length == 0 ? new String[0] : value.Split(',');
+                    newValue = new Byte[aSplit.Length];
+                    for (int i = 0; i < aSplit.Length; i++)
+                        if (!Byte.TryParse(aSplit[i], numStyle, null, out newValue[i]))
+                            throw new Exception("Invalid binary registry value (" + keyPointer.ToString() + "\\" + valueName + ")");
+
+                    keyPointer.SetValue(valueName, newValue, RegistryValueKind.Binary);
+                }
                 else
-                    throw new Exception("Invalid dword registry value (" + keyPointer.ToString() + "\\" + valueName + ")");
+                {
+                    // Anything without a dword: or hex: prefix is written as a string value.
+                    keyPointer.SetValue(valueName, value);
+                }
             }
-            else if (value.StartsWith("hex:"))
+            finally
             {
-                value = value.Substring(4);
-                Byte[] newValue;
-                String[] aSplit = value.Split(',');
-                newValue = new Byte[aSplit.Length];
-                for (int i = 0; i < aSplit.Length; i++)
-                    if (!Byte.TryParse(aSplit[i], numStyle, null, out newValue[i]))
-                        throw new Exception("Invalid binary registry value (" + keyPointer.ToString() + "\\" + valueName + ")");
-
-                keyPointer.SetValue(valueName, newValue, RegistryValueKind.Binary);
+                keyPointer.Close();
             }
-            else
-            {
-                // Anything without a dword: or hex: prefix is written as a string value.
-                keyPointer.SetValue(valueName, value);
-            }
-
-            keyPointer.Close();
         }
 
         /// <summary>
@@ -294,14 +299,14 @@ namespace ArchiveUtilities
 
                     // A trailing backslash continues the line, as in .reg files. The next line is
                     // appended with its leading blanks removed, which rejoins the wrapped hex
-                    // values written by BinaryKeyToRegString.
-                    if (lineString.EndsWith("\\"))
+                    // values written by BinaryKeyToRegString. On the last line it stays in the value.
+                    if (lineString.EndsWith("\\") && fileReader.Peek() >= 0)
                         do
                         {
                             lineString = lineString.TrimEnd('\\');
                             lineString += fileReader.ReadLine().TrimStart();
 
-                        } while (lineString.EndsWith("\\"));
+                        } while (lineString.EndsWith("\\") && fileReader.Peek() >= 0);
 
                     if (lineString.StartsWith("["))
                     {
@@ -390,7 +395,7 @@ namespace ArchiveUtilities
             Dictionary<String, Dictionary<String, String>> regInfo = new Dictionary<string, Dictionary<string, string>>();
             foreach (var key in settingsInfo)
             {
-                var nodeInfoFromReg = ReadRegistryValues(key.Key);
+                var nodeInfoFromReg = ReadRegistryValues(key.Key) ?? new Dictionary<String, String>();
                 Dictionary<String, String> tempRegInfo = new Dictionary<string, string>();
                 foreach (var settingKey in key.Value)
                 {
@@ -504,7 +509,7 @@ namespace ArchiveUtilities
             }
 
             returnvalue.Append(sb.ToString());
-            return returnvalue.ToString().Substring(offset, returnvalue.Length - (offset + 1));
+            return returnvalue.ToString().Substring(offset, returnvalue.Length - (offset + (bytes.Length > 0 ? 1 : 0)));
         }
 
         /// <summary>
@@ -608,7 +613,7 @@ namespace ArchiveUtilities
             try
             {
                 if (update)
-                    outputFile = new StreamWriter(File.OpenWrite(tempFileName));
+                    outputFile = new StreamWriter(File.Create(tempFileName));
 
                 fileReader = new StreamReader(File.OpenRead(instrumentSettingsFileName));
                 Dictionary<String, String> archiveGroup = null;
@@ -669,7 +674,7 @@ namespace ArchiveUtilities
                         key = tempString.Substring(0, indexOfEqual);
 
                     if (indexOfEqual < tempString.Length - 1)
-                        value = lineString.Substring(indexOfEqual + 1).Trim().Replace("\\\\", @"\");
+                        value = tempString.Substring(indexOfEqual + 1).Trim().Replace("\\\\", @"\");
 
                     // Names the filter does not select are copied as they are and are never
                     // compared.

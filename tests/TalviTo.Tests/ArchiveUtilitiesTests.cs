@@ -29,7 +29,7 @@ namespace TalviTo.Tests
                 ManifestHelper.VersionChecker versions = null;
                 string info = null;
 
-                Assert.False(ManifestHelper.ArchiveManifest(manifest, ref directories, ref restoreFiles, ref registry, ref info, ref versions));
+                Assert.False(ManifestHelper.ArchiveManifest(Path.GetFileName(manifest), ref directories, ref restoreFiles, ref registry, ref info, ref versions));
                 Assert.Contains("Manifest Error: Unknown Test Bogus", info);
 
                 var instrument = SettingsHelper.Instrument.GetDefault();
@@ -67,7 +67,7 @@ namespace TalviTo.Tests
                 {
                     folder.Write("gold.ini", "[Group]\nA=1\nB=2\n");
                     folder.Write("pass.ini", "[Group]\nA=\nB=\n");
-                    string systemIni = folder.Write("system.ini", "; settings\n[Group]\nA=1\nB=3\nC=9\n");
+                    string systemIni = folder.Write("system.ini", "; settings\n[Group]\n  A=1\nB=3\nC=9\n");
                     folder.Write("gold.xml", "<Settings><Item name='x' value='1'/><Speed>5</Speed></Settings>");
                     folder.Write("pass.xml", "<Settings><Item name='x' value=''/></Settings>");
                     folder.Write("inst.xml", "<Settings><Speed>keep</Speed></Settings>");
@@ -88,10 +88,11 @@ namespace TalviTo.Tests
                     Assert.Contains("/Settings/Item[@name='x']/@value,Expected Value not found, 1, 2", report);
                     Assert.Contains("B=3", File.ReadAllText(systemIni));
 
+                    folder.Write("c:\\Temp\\TempFile.txt", new string('x', 100));
                     report = ManifestHelper.CheckManifest(manifest, true);
                     Assert.Contains("Tests 0 Succeeded  3 Failed", report);
                     Assert.Contains("[Group],B, Updated Value to/from, 2,3", report);
-                    Assert.Equal("; settings\n[Group]\nA=1\nB=2\nC=9\n", File.ReadAllText(systemIni).Replace("\r", ""));
+                    Assert.Equal("; settings\n[Group]\n  A=1\nB=2\nC=9\n", File.ReadAllText(systemIni).Replace("\r", ""));
                     var xml = System.Xml.Linq.XDocument.Load(systemXml).Root;
                     Assert.Equal("1", (string)xml.Element("Item").Attribute("value"));
                     Assert.Equal("7", (string)xml.Element("Speed"));
@@ -101,7 +102,7 @@ namespace TalviTo.Tests
                     string checkOnly = tests.Replace("GoldFileTest", "FileCheckOnly").Replace("GoldXmlFileCheck", "XmlFileCheckOnly")
                         .Replace("GoldRegistryTest", "RegistryCheckOnly");
                     manifest = folder.Write("check.xml", "<ManifestList>" + checkOnly + "<Other/></ManifestList>");
-                    report = ManifestHelper.CheckManifest(manifest, true);
+                    report = ManifestHelper.CheckManifest("check.xml", true);
                     Assert.Contains("All 3 Tests Succeeded", report);
                     Assert.Contains("Manifest Error: Unknown Test Other", report);
                 }
@@ -154,11 +155,12 @@ namespace TalviTo.Tests
                         Assert.Equal(blob, (byte[])key.OpenSubKey("sub").GetValue("Blob"));
                     }
 
-                    string template = folder.Write("template.ini", Section + "\n\"Mode\"=\n\"Missing\"=\n");
+                    string template = folder.Write("template.ini", Section + "\n\"Mode\"=\n\"Missing\"=\n" + Section.Replace("]", "\\none]") + "\n\"Gone\"=\n");
                     string backup = Path.Combine(folder.Path, "backup.ini");
                     SettingsHelper.backupSettings(template, backup);
                     var backedUp = SettingsHelper.ConvertFile(backup);
-                    Assert.Equal("\"Fast\"", Assert.Single(backedUp[Section]).Value);
+                    Assert.Equal("\"Fast\"", Assert.Single(Assert.Single(backedUp).Value).Value);
+                    Assert.Equal(@"C:\Data\", SettingsHelper.ConvertFile(folder.Write("tail.ini", "[Folders]\nData=C:\\Data\\"))["[Folders]"]["Data"]);
                 }
                 finally
                 {
@@ -203,7 +205,7 @@ namespace TalviTo.Tests
                     Assert.False(checker.checkMachine());
 
                     folder.Write("prep\\savedRegistry.reg", "[HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\TalviTo]\n\"ImageVersion\"=\"2.1.0\"\n"
-                        + "[HKEY_LOCAL_MACHINE\\SOFTWARE\\TalviTo\\nCounter Prep Station\\Configuration\\InternalFlags]\n\"RobotID\"=\"R-1\"\n");
+                        + "[HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\TalviTo\\nCounter Prep Station\\Configuration\\InternalFlags]\n\"RobotID\"=\"R-1\"\n");
                     Assert.True(SettingsHelper.Instrument.GetArchivedInstrument("prep").isPrep);
                     Assert.True(checker.checkBackup("prep"));
                     folder.Write("da\\savedRegistry.reg", "[HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\TalviTo\\nCounter\\DigitalAnalyzer\\Configuration2\\Settings]\n\"ScannerID\"=\"1\"\n");
@@ -258,6 +260,26 @@ namespace TalviTo.Tests
                 Assert.Equal("backup", File.ReadAllText(Path.Combine(folder.Path, "DBStore", "db.bak")));
                 Assert.Equal("reg", File.ReadAllText(Path.Combine(folder.Path, "savedRegistry.reg")));
                 Assert.False(Directory.Exists(Path.Combine(folder.Path, "other")));
+            }
+        }
+
+        [Fact]
+        public void ExtractDirectoryPutsMatchingFilesUnderTheDestination()
+        {
+            using (var folder = new TempFolder())
+            {
+                using (var zip = new ZipFile())
+                {
+                    zip.AddEntry("TalviTo/data/a.txt", "a");
+                    zip.AddEntry("TalviTo/data/b.log", "b");
+                    zip.AddEntry("TalviTo/logs/c.log", "c");
+                    zip.Save("archive.zip");
+                }
+                using (var zip = ZipFile.Read("archive.zip"))
+                    IonicZipHelp.ExtractDirectory(zip, @"C:\TalviTo\*", "restored", "*.txt", ExtractExistingFileAction.OverwriteSilently, false);
+                Assert.Equal("a", File.ReadAllText(Path.Combine("restored", "TalviTo", "data", "a.txt")));
+                Assert.False(File.Exists(Path.Combine("restored", "TalviTo", "data", "b.log")));
+                Assert.False(Directory.Exists(Path.Combine("restored", "TalviTo", "logs")));
             }
         }
     }
