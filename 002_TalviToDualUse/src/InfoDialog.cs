@@ -261,9 +261,11 @@ namespace TalviTo.DualUse
                                                          "Error: {2}\n" +
                                                          "StackTrace:\n{3}",
                                                           s_SourceName, s_Version, e.Message, e.StackTrace);
-                EventLog evt = new EventLog();
-                evt.Source = s_SourceName;
-                evt.WriteEntry(errmsg, EventLogEntryType.Error);
+                using (EventLog evt = new EventLog())
+                {
+                    evt.Source = s_SourceName;
+                    evt.WriteEntry(errmsg, EventLogEntryType.Error);
+                }
             }
             catch (Exception) { }
         }
@@ -288,7 +290,7 @@ namespace TalviTo.DualUse
         public void Dispose()
         {
             base.Dispose();
-            System.GC.ReRegisterForFinalize(this);
+            System.GC.SuppressFinalize(this);
         }
 
         private void UpdateDialogContents()

@@ -120,8 +120,6 @@ namespace TalviTo.DualUse
         }
         private bool ServiceReboot(string uUser, string uPwd, string pUser, string pPwd)
         {
-            string szError = "";
-
             try
             {
                 // The user name is compared case-insensitively and the password case-sensitively.
@@ -138,10 +136,9 @@ namespace TalviTo.DualUse
                 }
 
                 // The user name passed on is the one typed, so its case can differ from the
-                // expected one.
+                // expected one. On failure SystemShutDown leaves the manager's error in m_Error.
                 if (!SystemShutDown(NanoShutdownType.nanoShutdownReboot, uUser, uPwd))
                 {
-                    m_Error = szError;
                     return false;
                 }
 

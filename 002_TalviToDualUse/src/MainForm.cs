@@ -240,8 +240,9 @@ namespace TalviTo.DualUse
             }
             catch (Exception ex)
             {
-                // Only the message is kept. No dialog is shown and the screen stays open.
+                // The message is kept and shown; the screen stays open.
                 m_Error = ex.Message;
+                ShowError(errorTitle, Program.duoBL.ErrorID, m_Error);
             }
         }
 

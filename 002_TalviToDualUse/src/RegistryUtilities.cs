@@ -20,14 +20,12 @@ namespace TalviTo.DualUse
         public bool CopyKey(RegistryKey parentKey, string keyNameToCopy, string newKeyName)
         {
             //Create new key
-
-            RegistryKey destinationKey = parentKey.CreateSubKey(newKeyName);
-
+            using (RegistryKey destinationKey = parentKey.CreateSubKey(newKeyName))
             //Open the sourceKey we are copying from
-
-            RegistryKey sourceKey = parentKey.OpenSubKey(keyNameToCopy);
-
-            RecurseCopyKey(sourceKey, destinationKey);
+            using (RegistryKey sourceKey = parentKey.OpenSubKey(keyNameToCopy))
+            {
+                RecurseCopyKey(sourceKey, destinationKey);
+            }
             return true;
         }
 
@@ -37,9 +35,9 @@ namespace TalviTo.DualUse
 
             foreach (string valueName in sourceKey.GetValueNames())
             {
-                object objValue = sourceKey.GetValue(valueName);
-                // The value is written back with its original kind, so a DWORD stays a DWORD
-                // instead of becoming a string.
+                object objValue = sourceKey.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
+                // The value is written back with its original kind and unexpanded, so a DWORD stays
+                // a DWORD instead of becoming a string and %VAR% references stay references.
                 RegistryValueKind valKind = sourceKey.GetValueKind(valueName);
                 destinationKey.SetValue(valueName, objValue, valKind);
             }
@@ -49,10 +47,11 @@ namespace TalviTo.DualUse
             //Call myself
             foreach (string sourceSubKeyName in sourceKey.GetSubKeyNames())
             {
-                RegistryKey sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName);
-                RegistryKey destSubKey = destinationKey.CreateSubKey(sourceSubKeyName);
-
-                RecurseCopyKey(sourceSubKey, destSubKey);
+                using (RegistryKey sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName))
+                using (RegistryKey destSubKey = destinationKey.CreateSubKey(sourceSubKeyName))
+                {
+                    RecurseCopyKey(sourceSubKey, destSubKey);
+                }
             }
         }
 

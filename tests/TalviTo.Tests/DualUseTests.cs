@@ -225,5 +225,27 @@ namespace TalviTo.Tests
             Assert.False(MainForm.AcceptKeyCmd(ref up, Keys.F12 | Keys.Control | Keys.Shift, Keys.F12, KeyState.States110));
             Assert.False(MainForm.AcceptKeyCmd(ref down, Keys.F11 | Keys.Control | Keys.Shift, Keys.F12, KeyState.States110));
         }
+
+        [Fact]
+        public void RenameSubKeyMovesSubkeysWithUnexpandedValues()
+        {
+            const string parent = @"SOFTWARE\TalviToTests";
+            try
+            {
+                using (RegistryKey root = Registry.LocalMachine.CreateSubKey(parent))
+                {
+                    using (RegistryKey source = root.CreateSubKey(@"from\sub"))
+                        source.SetValue("Path", @"%HOME%\logs", RegistryValueKind.ExpandString);
+                    Assert.True(new RegistryUtilities().RenameSubKey(root, "from", "to"));
+                    Assert.Null(root.OpenSubKey("from"));
+                    using (RegistryKey copy = root.OpenSubKey(@"to\sub"))
+                    {
+                        Assert.Equal(RegistryValueKind.ExpandString, copy.GetValueKind("Path"));
+                        Assert.Equal(@"%HOME%\logs", copy.GetValue("Path", null, RegistryValueOptions.DoNotExpandEnvironmentNames));
+                    }
+                }
+            }
+            finally { Registry.LocalMachine.DeleteSubKeyTree(parent, false); }
+        }
     }
 }
