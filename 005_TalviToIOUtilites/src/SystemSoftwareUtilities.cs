@@ -22,7 +22,10 @@ namespace TalviTo.IOUtilites
             // Reads both the native and the WOW6432Node uninstall keys, so 32-bit and 64-bit
             // entries both appear; an app registered in both views is listed twice.
             List<AppVersionData> list1 = GetInstalledApps(installedRegKey);
+            string error1 = Error;
             List < AppVersionData > list2 = GetInstalledApps(installedReg64Key);
+            if (list2 != null)
+                Error = error1;
             // A null list means that key failed and Error holds the reason; the other list is
             // still returned, and null only when both fail.
             if (list1 == null)
@@ -45,7 +48,8 @@ namespace TalviTo.IOUtilites
             {
                 // The local machine's 64-bit view; if it cannot be opened this throws and the whole
                 // key yields null.
-                using (RegistryKey rk = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).OpenSubKey(regpath))
+                using (RegistryKey baseKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+                using (RegistryKey rk = baseKey.OpenSubKey(regpath))
                 {
                     if (rk != null)
                     {
@@ -101,8 +105,10 @@ namespace TalviTo.IOUtilites
             Error = "";
             try
             {
-                ManagementClass mClass = new ManagementClass("Win32_QuickFixEngineering");
-                foreach (ManagementObject result in mClass.GetInstances())
+                using (ManagementClass mClass = new ManagementClass("Win32_QuickFixEngineering"))
+                using (ManagementObjectCollection instances = mClass.GetInstances())
+                foreach (ManagementObject result in instances)
+                using (result)
                 {
                     KBVersionData data = new KBVersionData();
                     data.Name = (string)result["HotFixID"];

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Management.Automation;
-using System.Management.Automation.Language;
 
 namespace TalviTo.IOUtilites
 {
@@ -33,7 +32,6 @@ namespace TalviTo.IOUtilites
         }
         public string ControlUSBHub(bool disable, string usbMfgName)
         {
-            string disableCmd = disable ? " 1" : "";
             // Default returned as "1" if the script call throws before producing output.
             PSObject result = (PSObject)1;
             Error = "";
@@ -47,9 +45,12 @@ namespace TalviTo.IOUtilites
             {
                 using (PowerShell PowerShellInstance = PowerShell.Create())
                 {
-                    // The name is escaped for a single-quoted literal so quotes in it cannot break
-                    // out of the argument; a trailing " 1" requests disable, none means enable.
-                    PowerShellInstance.AddScript(UsbControlScript + " '" + CodeGeneration.EscapeSingleQuotedStringContent(usbMfgName ?? "") + "'" + disableCmd);
+                    // The script and its arguments go in as a command with an argument list, so a
+                    // space in the path or a quote in the name stays inside its argument; a trailing
+                    // 1 requests disable, none means enable.
+                    PowerShellInstance.AddCommand(UsbControlScript).AddArgument(usbMfgName ?? "");
+                    if (disable)
+                        PowerShellInstance.AddArgument(1);
                     // Only the first output object is used; no output throws and returns "1" with
                     // Error set.
                     result = PowerShellInstance.Invoke()[0];

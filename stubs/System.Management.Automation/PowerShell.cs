@@ -1,6 +1,7 @@
 // Stand-in for the Windows PowerShell host (System.Management.Automation), which is not served
 // for net48 and cannot run here. Only what the project calls: a script text is run as a command
-// line through /bin/sh, and each line it prints comes back as a PSObject.
+// line through /bin/sh, as is a command (a script file) with its arguments, each quoted for sh;
+// each line it prints comes back as a PSObject.
 using System;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
@@ -20,6 +21,24 @@ namespace System.Management.Automation
         {
             this.script = script;
             return this;
+        }
+
+        public PowerShell AddCommand(string command)
+        {
+            script = Quote(command);
+            return this;
+        }
+
+        public PowerShell AddArgument(object value)
+        {
+            script += " " + Quote(value.ToString());
+            return this;
+        }
+
+        // A single-quoted sh word holds a quote as quote, escaped quote, quote.
+        private static string Quote(string text)
+        {
+            return "'" + text.Replace("'", "'\\''") + "'";
         }
 
         public Collection<PSObject> Invoke()
@@ -72,18 +91,6 @@ namespace System.Management.Automation
         public override string ToString()
         {
             return value == null ? "" : value.ToString();
-        }
-    }
-}
-
-namespace System.Management.Automation.Language
-{
-    public static class CodeGeneration
-    {
-        // A single-quoted literal holds a quote as two quotes.
-        public static string EscapeSingleQuotedStringContent(string value)
-        {
-            return value.Replace("'", "''");
         }
     }
 }

@@ -77,5 +77,26 @@ namespace TalviTo.Tests
             Assert.Equal("Cannot find usb control", USBControl.Instance.Error);
             Assert.False(USBControl.Instance.FindUSBDrive());
         }
+
+        // The script prints the arguments it was given.
+        [Fact]
+        public void HubControlRunsTheScriptOfAProgramInstalledUnderASpace()
+        {
+            using (var folder = new TempFolder())
+            {
+                string host = Path.Combine(folder.Path, "usb host");
+                foreach (string file in new[] { "ProgramHost.exe", "ProgramHost.exe.config" })
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), folder.Write(Path.Combine(host, file), ""), true);
+                string script = folder.Write(Path.Combine(host, "Resources", "USBControl.ps1"), "echo \"$1|$2\"\n");
+                System.Diagnostics.Process.Start("chmod", "+x \"" + script + "\"").WaitForExit();
+                ProgramRunner.InProgram(GetType(), nameof(WithScript), host);
+            }
+        }
+
+        public static void WithScript()
+        {
+            Assert.Equal("Maker's|1", USBControl.Instance.ControlUSBHub(true, "Maker's"));
+            Assert.Equal("Maker's|", USBControl.Instance.ControlUSBHub(false, "Maker's"));
+        }
     }
 }
