@@ -688,10 +688,14 @@ namespace nCProUpdateManager
         private void BgwPackageGetter_DoWork(object sender, DoWorkEventArgs e)
         {
             // While an update is in progress, the payload already unloaded is reused rather than
-            // unloaded again.
+            // unloaded again, and counts as ready.
             if (!updateWorker.UpdateInProgress)
             {
                 e.Result = updateWorker.UnloadPayload();
+            }
+            else
+            {
+                e.Result = true;
             }
         }
         #endregion Package_Getter_Handlers

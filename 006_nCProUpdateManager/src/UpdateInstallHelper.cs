@@ -135,9 +135,9 @@ namespace nCProUpdateManager
             if (wdacUpdated)
                 return true;
             string instrumentPolicy = isDA ? daWDACPolicy : psWDACPolicy;
-            bool policiesExist = Directory.EnumerateFiles(wdacUpdatePath).Any();
-            // An empty policy folder is not treated as a failure: Error is set, but true lets the
-            // caller carry on.
+            bool policiesExist = Directory.Exists(wdacUpdatePath) && Directory.EnumerateFiles(wdacUpdatePath).Any();
+            // A missing or empty policy folder is not treated as a failure: Error is set, but true
+            // lets the caller carry on.
             if (!policiesExist)
             {
                 this.Error = "No WDAC Policy files found";
@@ -152,9 +152,8 @@ namespace nCProUpdateManager
                 DirectoryInfo dir = new DirectoryInfo(wdacUpdatePath);
                 foreach (FileInfo file in dir.GetFiles())
                 {
-                    // CopyTo without overwrite throws if a file of that name already exists in the
-                    // destination, which ends in the catch and returns false.
-                    file.CopyTo(Path.Combine(wdacPolicyDest, file.Name));
+                    // The new files replace the current ones, which BackupWDAC has saved.
+                    file.CopyTo(Path.Combine(wdacPolicyDest, file.Name), true);
                 }
                 string destBinFile = instrumentPolicy + ".bin";
                 // The active .bin is always rebuilt from the .enforce file, so the enforced
@@ -184,10 +183,10 @@ namespace nCProUpdateManager
             {
                 if (!Directory.Exists(backupPath))
                     Directory.CreateDirectory(backupPath);
-                // No overwrite here, so if a backup already exists this throws and the earlier
-                // backup is kept.
-                File.Copy(Path.Combine(wdacPolicyDest, InstrumentPolicy + ".enforce"), Path.Combine(backupPath, InstrumentPolicy + ".enforce"));
-                File.Copy(Path.Combine(wdacPolicyDest, InstrumentPolicy + ".audit"), Path.Combine(backupPath, InstrumentPolicy + ".audit"));
+                // A backup left by an earlier update is replaced, so a roll back restores the policy
+                // this update replaces.
+                File.Copy(Path.Combine(wdacPolicyDest, InstrumentPolicy + ".enforce"), Path.Combine(backupPath, InstrumentPolicy + ".enforce"), true);
+                File.Copy(Path.Combine(wdacPolicyDest, InstrumentPolicy + ".audit"), Path.Combine(backupPath, InstrumentPolicy + ".audit"), true);
             }
             catch(Exception ex)
             {
@@ -196,10 +195,10 @@ namespace nCProUpdateManager
         }
         public bool RollBackMSU(string MSUFileName)
         {
-            // These two lines run outside the try. The search for "kb" is case-sensitive and takes
-            // 9 characters, e.g. "windows10.0-kb5005565-x64.msu" gives "kb5005565". A name without
+            // These two lines run outside the try. The search for "kb" ignores case and takes 9
+            // characters, e.g. "windows10.0-KB5005565-x64.msu" gives "KB5005565". A name without
             // "kb", or with fewer than 9 characters from it, throws to the caller.
-            int indexOfKB = MSUFileName.IndexOf("kb");
+            int indexOfKB = MSUFileName.IndexOf("kb", StringComparison.OrdinalIgnoreCase);
             string kbFileName = MSUFileName.Substring(indexOfKB, 9);
             try
             {

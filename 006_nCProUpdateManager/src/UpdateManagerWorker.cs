@@ -460,7 +460,7 @@ namespace nCProUpdateManager
                             const int kbNameLength = 9;
 
                             // get list of current KBs
-                            string checkKbName = package.FileName.Substring(package.FileName.IndexOf(kbString), kbNameLength); // assuming KB is in filename
+                            string checkKbName = package.FileName.Substring(package.FileName.IndexOf(kbString, StringComparison.OrdinalIgnoreCase), kbNameLength); // assuming KB is in filename
                             // Hotfix names are compared in upper case, so the lower-case name
                             // taken from the file must be converted first.
                             if (SystemSoftwareUtilities.GetHotFixes().Exists(x => x.Name == checkKbName.ToUpper()))
@@ -911,10 +911,10 @@ namespace nCProUpdateManager
                     return false;
                 }
 
-                // The result is true only when the installed version string sorts before the
-                // manifest version string under the culture-aware string comparison; the strings
-                // are not parsed as numbers here.
-                return string.Compare(swVersion, UpdateVersion) < 0; // verion 5.1.1.1 is 5.1.11
+                // The result is true only when the installed version is below the manifest version,
+                // compared part by part as numbers (5.1.1.1 is below 5.1.11.0); a version that
+                // does not parse ends in the catch.
+                return Version.Parse(swVersion) < Version.Parse(UpdateVersion);
             }
             catch (Exception ex)
             {

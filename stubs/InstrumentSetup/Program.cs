@@ -147,16 +147,16 @@ public static class InstrumentSetup
     { ""FileList"": [
       { ""FileName"": ""CorePatch.msi"", ""Version"": ""2.0.0.0"", ""DisplayName"": ""Core Patch 2.0"", ""Removable"": ""yes"" },
       { ""FileName"": ""windows10.0-kb5005565-x64.msu"", ""Version"": """", ""DisplayName"": ""Windows Update KB5005565"", ""Removable"": ""yes"" },
-      { ""FileName"": ""NSDAWDACSupplemental.enforce"", ""Version"": ""2.0.0.0"", ""DisplayName"": ""WDAC Policy"", ""Removable"": ""yes"" }
+      { ""FileName"": ""NSDAWDACPolicy.enforce"", ""Version"": ""2.0.0.0"", ""DisplayName"": ""WDAC Policy"", ""Removable"": ""yes"" }
     ] }
   ]
 }
 ");
-        Write(Path.Combine(payload, "ReleaseNotes.txt"), "nCounter Pro update 2.0.0.0\nCore patch 2.0, Windows update KB5005565 and a supplemental WDAC policy.\n");
+        Write(Path.Combine(payload, "ReleaseNotes.txt"), "nCounter Pro update 2.0.0.0\nCore patch 2.0, Windows update KB5005565 and a WDAC policy.\n");
         Write(Path.Combine(payload, "CorePatch.msi"), "stand-in MSI\n");
         Write(Path.Combine(payload, "OSKB", "windows10.0-kb5005565-x64.msu"), "stand-in MSU\n");
-        Write(Path.Combine(payload, "Policy", "NSDAWDACSupplemental.enforce"), "new policy\n");
-        Write(Path.Combine(payload, "Policy", "NSDAWDACSupplemental.audit"), "new policy\n");
+        Write(Path.Combine(payload, "Policy", "NSDAWDACPolicy.enforce"), "new policy\n");
+        Write(Path.Combine(payload, "Policy", "NSDAWDACPolicy.audit"), "new policy\n");
     }
 
     static void Write(string path, string text)

@@ -154,7 +154,7 @@ namespace TalviTo.Tests
                 File.Delete(Path.Combine(Payload, "ReleaseNotes.txt"));
                 File.Delete(@"C:\TalviTo\InstallShell\Installer\ReleaseNotes.txt");
                 using (RegistryKey key = Registry.LocalMachine.OpenSubKey(InstrumentSetup.DigitalAnalyzerKey, true))
-                    key.SetValue("LSVersion", "2.0.0.0");
+                    key.SetValue("LSVersion", "10.0.0.0");
                 Assert.True(CheckForUpdate(form));
                 contents = Contents(form);
                 Assert.Contains("Current software version is at or above supplied update", Status(contents));
@@ -172,7 +172,12 @@ namespace TalviTo.Tests
         public static void ApplyScenario()
         {
             DateTime before = DateTime.Now.AddSeconds(-1);
-            var form = Start();
+            // A backup left by an earlier policy update.
+            var form = Start(payload =>
+            {
+                Directory.CreateDirectory(Path.Combine(@"C:\nswdac", "PolicyBackup"));
+                File.WriteAllText(Path.Combine(@"C:\nswdac", "PolicyBackup", "NSDAWDACPolicy.enforce"), "older policy");
+            });
             try
             {
                 Assert.True(CheckForUpdate(form));
@@ -185,8 +190,8 @@ namespace TalviTo.Tests
                 string commands = Commands();
                 Assert.Contains(@"msiexec /qn /i C:\TalviTo\InstallShell/Installer/CorePatch.msi ALLUSERS=1", commands);
                 Assert.Contains(@"wusa C:\TalviTo\InstallShell/Installer/OSKB/windows10.0-kb5005565-x64.msu /quiet /norestart", commands);
-                Assert.True(File.Exists(Path.Combine(@"C:\nswdac", "NSDAWDACSupplemental.enforce")));
-                Assert.True(File.Exists(Path.Combine(@"C:\nswdac", "PolicyBackup", "NSDAWDACPolicy.enforce")));
+                Assert.Equal("new policy\n", File.ReadAllText(Path.Combine(@"C:\nswdac", "NSDAWDACPolicy.bin")));
+                Assert.Equal("current policy", File.ReadAllText(Path.Combine(@"C:\nswdac", "PolicyBackup", "NSDAWDACPolicy.enforce")));
 
                 Assert.Equal("2.0.0.0", LSVersion());
                 Assert.Equal("2.0.0.0", Sql("SELECT softwareversion FROM systeminfo WHERE name = @p", Environment.MachineName));
@@ -197,7 +202,7 @@ namespace TalviTo.Tests
                 string report = File.ReadAllText(Path.Combine("usb", "Update_Manager_Output", "UpdateReport.txt"));
                 Assert.Contains("Version, 2.0.0.0", report);
                 Assert.Contains("MSI, CorePatch.msi, 2.0.0.0", report);
-                Assert.Contains("WDAC, NSDAWDACSupplemental.enforce, 2.0.0.0", report);
+                Assert.Contains("WDAC, NSDAWDACPolicy.enforce, 2.0.0.0", report);
                 Assert.Contains("nCProUpdateManager,Update in progress...", File.ReadAllText(Path.Combine("usb", "Update_Manager_Output") + "\\UpdateManager.evt"));
 
                 Assert.True(UI.Find<Label>(form, "RebootLbl").Visible);
@@ -237,6 +242,17 @@ namespace TalviTo.Tests
                 Assert.False(Directory.Exists(PayloadFolder));
             }
             finally { End(); }
+        }
+
+        [Fact]
+        public void PolicyUpdateWithoutPolicyFolderReportsNoPolicyFiles()
+        {
+            using (var folder = new TempFolder())
+            using (var helper = new UpdateInstallHelper(new InstallerSettings { InstallerPath = folder.Path }))
+            {
+                Assert.True(helper.UpdateWDAC(true));
+                Assert.Equal("No WDAC Policy files found", helper.Error);
+            }
         }
 
         private static readonly string StagedFolder = Path.Combine(Path.GetTempPath(), "talvito-staged-update");
@@ -282,7 +298,10 @@ namespace TalviTo.Tests
             {
                 var contents = UpdateManagerTests.Screen<uctlPackageContentsScreen>(form);
                 Assert.True(contents.Visible);
-                Assert.Contains("  • Second Stage", Status(contents));
+                // Back to the menu and Check for Update: the unloaded payload is ready.
+                UpdateManagerTests.Press(contents, "btnExit");
+                Assert.True(CheckForUpdate(form));
+                Assert.Contains("  • Second Stage", Status(Contents(form)));
                 var progress = Apply(form);
                 Assert.True(Status(progress).Contains("Update complete"), Status(progress) + Commands());
                 Assert.Equal("2.0.0.0", LSVersion());
