@@ -176,6 +176,8 @@ namespace TalviTo.Tests
             Assert.False(check.Checked);
             Assert.Same(NanoStaticResources.CheckNormal, ((Control)check).BackgroundImage);
             Assert.Equal("", ((Control)check).Text);
+            check.Enabled = false;
+            Assert.Same(NanoStaticResources.CheckNormal, ((Control)check).BackgroundImage);
         }
 
         [Fact]

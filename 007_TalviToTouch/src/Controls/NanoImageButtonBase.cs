@@ -123,9 +123,10 @@ namespace TalviTo.Touch.Controls
 
         protected override void OnEnabledChanged(EventArgs e)
         {
-            // The base runs first, so EnabledChanged handlers still see the old image.
+            // The base runs first, so EnabledChanged handlers still see the old image. A button
+            // with no disabled image keeps its normal one.
             base.OnEnabledChanged(e);
-            BackgroundImage = Enabled ? m_ImageNormal : m_ImageDisabled;
+            BackgroundImage = Enabled ? m_ImageNormal : (m_ImageDisabled ?? m_ImageNormal);
             Invalidate();
         }
 
