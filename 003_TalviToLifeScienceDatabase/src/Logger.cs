@@ -52,10 +52,12 @@ namespace TalviTo.LifeScience.Database
             {
                 Assembly oAssembly = Assembly.GetExecutingAssembly();
                 AssemblyTitleAttribute trc = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(oAssembly, typeof(AssemblyTitleAttribute));
-                System.Diagnostics.EventLog posterEventLog = new System.Diagnostics.EventLog();
-                posterEventLog.Log = "Application";
-                posterEventLog.Source = trc.Title;
-                posterEventLog.WriteEntry(sMsg, nType);
+                using (System.Diagnostics.EventLog posterEventLog = new System.Diagnostics.EventLog())
+                {
+                    posterEventLog.Log = "Application";
+                    posterEventLog.Source = trc.Title;
+                    posterEventLog.WriteEntry(sMsg, nType);
+                }
 
             }
             catch (Exception)

@@ -213,6 +213,11 @@ namespace TalviTo.LifeScience.Database
                 m_Error = string.Format("Failed to open {0} section key of x5 system registry - {1}.", sectionName, xp.Message);
                 return false;
             }
+            finally
+            {
+                if (sectionRegKey != null)
+                    sectionRegKey.Close();
+            }
             return true;
         }
 
