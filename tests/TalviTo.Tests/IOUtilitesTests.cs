@@ -78,17 +78,17 @@ namespace TalviTo.Tests
             Assert.False(USBControl.Instance.FindUSBDrive());
         }
 
-        // The script prints the arguments it was given.
         [Fact]
         public void HubControlRunsTheScriptOfAProgramInstalledUnderASpace()
         {
             using (var folder = new TempFolder())
             {
                 string host = Path.Combine(folder.Path, "usb host");
-                foreach (string file in new[] { "ProgramHost.exe", "ProgramHost.exe.config" })
-                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), folder.Write(Path.Combine(host, file), ""), true);
+                // The script prints the arguments it was given.
                 string script = folder.Write(Path.Combine(host, "Resources", "USBControl.ps1"), "echo \"$1|$2\"\n");
                 System.Diagnostics.Process.Start("chmod", "+x \"" + script + "\"").WaitForExit();
+                foreach (string file in new[] { "ProgramHost.exe", "ProgramHost.exe.config" })
+                    File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(host, file));
                 ProgramRunner.InProgram(GetType(), nameof(WithScript), host);
             }
         }

@@ -298,6 +298,7 @@ namespace TalviTo.Tests
             {
                 var contents = UpdateManagerTests.Screen<uctlPackageContentsScreen>(form);
                 Assert.True(contents.Visible);
+                Assert.Contains("  • Second Stage", Status(contents));
                 // Back to the menu and Check for Update: the unloaded payload is ready.
                 UpdateManagerTests.Press(contents, "btnExit");
                 Assert.True(CheckForUpdate(form));
