@@ -80,10 +80,10 @@ namespace ArchiveUtilities
             }
 
             /// <summary>
-            /// Reads the same markers from savedRegistry.reg in an archive folder. Here the Prep
-            /// Station section is checked only when the Digital Analyzer section is absent
-            /// altogether. The archive file must exist, because ConvertFile opens it without a
-            /// check.
+            /// Reads the same markers from savedRegistry.reg in an archive folder, under the
+            /// WOW6432Node tree that saveRegistry writes. Here the Prep Station section is checked
+            /// only when the Digital Analyzer section is absent altogether. The archive file must
+            /// exist, because ConvertFile opens it without a check.
             /// </summary>
             public static Instrument GetArchivedInstrument(String archiveLocation)
             {
