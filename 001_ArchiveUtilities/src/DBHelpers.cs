@@ -204,11 +204,11 @@ namespace ArchiveUtilities
 
                 restore.SqlRestore(server);
 
-                Database dbx = server.Databases[database];
-                if (!dbx.FileGroups["PRIMARY"].Files[0].Name.Equals(database))
+                Database restored = server.Databases[database];
+                if (!restored.FileGroups["PRIMARY"].Files[0].Name.Equals(database))
                 {
-                    dbx.FileGroups["PRIMARY"].Files[0].Rename(database);
-                    dbx.LogFiles[0].Rename(database + "_log");
+                    restored.FileGroups["PRIMARY"].Files[0].Rename(database);
+                    restored.LogFiles[0].Rename(database + "_log");
                 }
             }
             catch (SmoException exSmo)

@@ -27,7 +27,7 @@ namespace ArchiveUtilities
             return String.Empty;
         }
 
-        static internal void ExtractDirectory(ZipFile zipedArchive, 
+        static internal void ExtractDirectory(ZipFile zippedArchive, 
             string source, string destination, string filter,
             ExtractExistingFileAction mode, bool recursive)
         {
@@ -37,7 +37,7 @@ namespace ArchiveUtilities
             if (source.Contains('*'))
             {
                 string[] arCmpSource = cleanSource.Split("\\/".ToCharArray());
-                foreach (var file in zipedArchive)
+                foreach (var file in zippedArchive)
                 {
                     if (!file.IsDirectory)
                     {
@@ -75,11 +75,11 @@ namespace ArchiveUtilities
             }
             else if (recursive)
             {
-                foreach (var file in zipedArchive)
+                foreach (var file in zippedArchive)
                 {
                     string fileName = file.FileName;
 
-                    // Step 1 match the file path
+                    // Match the file path
                     if (Path.GetDirectoryName(fileName).StartsWith(cleanSource))
                     {
                         if (fileFilter.IsMatch(Path.GetFileName(fileName)))
@@ -92,7 +92,7 @@ namespace ArchiveUtilities
             else
             {
                 filter = "name = " + filter;
-                zipedArchive.ExtractSelectedEntries(filter, cleanSource, destination, mode);
+                zippedArchive.ExtractSelectedEntries(filter, cleanSource, destination, mode);
             }
         }
 
@@ -144,7 +144,7 @@ namespace ArchiveUtilities
             }
         }
 
-        static char[] _stSchon = {'-','\\','|','/'};
+        static char[] _spinnerChars = {'-','\\','|','/'};
 
         private static Stack<FileInfo> DirExplore(string srcDirPath, bool includeSub, string filter)
         {
@@ -199,14 +199,13 @@ namespace ArchiveUtilities
 
                 while ((ent = inputZip.GetNextEntry()) != null)
                 {
-                    // Step 1 - Auto Path creation //
+                    // Auto path creation
                     string directoryName = outputFolder;
                     string fileName = Path.GetFileName(ent.FileName);
                     if (!string.IsNullOrEmpty(directoryName))
                     {
                         Directory.CreateDirectory(directoryName);
                     }
-                    // Step 2 //
                     if (!string.IsNullOrEmpty(fileName) && ent.FileName.IndexOf(".ini") < 0)
                     {
                         string fullName = (outputFolder + "\\" + ent.FileName).Replace("\\ ", "\\");
@@ -220,7 +219,7 @@ namespace ArchiveUtilities
                         if (!Directory.Exists(fileDirNameFile))
                             Directory.CreateDirectory(fileDirNameFile);
 
-                        // Step 4 - Read and write the file contents - In this case the output location is outputFolder ... basically resulting in a copy
+                        // Read and write the file contents - In this case the output location is outputFolder ... basically resulting in a copy
                         using (FileStream outFile = File.Create(fullName))
                         {
                             int size = 2048;

@@ -289,8 +289,8 @@ public class ManifestHelper
 
 	private static string GetStringWithDefault(XElement element, string name, string defaultValue)
 	{
-		XElement element2 = element.Element(name);
-		if (element2 == null)
+		XElement child = element.Element(name);
+		if (child == null)
 			return defaultValue;
 
 		char[] invalidPathChars = Path.GetInvalidPathChars();
@@ -298,18 +298,18 @@ public class ManifestHelper
 		// Only characters that are invalid in a path are trimmed from the ends, so leading or
 		// trailing spaces are kept. Quote marks, CR and LF are stripped because they appear in
 		// GetInvalidPathChars.
-		return element2.Value.Trim(invalidPathChars);
+		return child.Value.Trim(invalidPathChars);
 	}
 
 	private static string GetAttributeWithDefault(XElement element, string nodeName, string attribute, string defaultValue)
 	{
-		XElement element2 = element.Element(nodeName);
-		if (element2 == null)
+		XElement child = element.Element(nodeName);
+		if (child == null)
 			return defaultValue;
 
 		// The explicit string cast yields null for a missing attribute, and the ?? then falls back
 		// to the default, which may itself be null.
-		string value = (string) element2.Attribute(attribute) ?? defaultValue;
+		string value = (string) child.Attribute(attribute) ?? defaultValue;
 
 		// if default gives us a null then return that - so we can us default vs nothing specified
 		if (value == null)
@@ -335,8 +335,6 @@ public class ManifestHelper
         List<ArchiveDirectory> directoryList = new List<ArchiveDirectory>();
         List<RestoreFile> restoreList = new List<RestoreFile>();
         List<RestoreRegistry> registryList = new List<RestoreRegistry>();
-		TextReader textfile = null;
-        
         if ( String.IsNullOrEmpty(manifest))
 		{
             manifestInfo = "Manifest File not defined";
@@ -389,9 +387,9 @@ public class ManifestHelper
                     // Passing null keeps "not specified" distinct from an explicit "false", so
                     // ArchiveDirectory can choose the default from the classification.
                     string recursive = GetAttributeWithDefault(currentTest, "Archive", "Recursive", null);
-                    string archiveExlude = GetAttributeWithDefault(currentTest, "Archive", "Exclude", "false");
+                    string archiveExclude = GetAttributeWithDefault(currentTest, "Archive", "Exclude", "false");
                     directoryList.Add(new ArchiveDirectory(dxKeepFilter, duoKeepFilter, oemKeepFilter, ruoKeepFilter,
-                                                            restore, lsKeepFilter, clean, overwrite, recursive, archiveExlude, filter));
+                                                            restore, lsKeepFilter, clean, overwrite, recursive, archiveExclude, filter));
                     info.AppendFormat("Directory: {0}/{1} class:{2}\r\n", dxKeepFilter, duoKeepFilter, restore);
                 }
                 else if (testElement.Equals("RestoreSettings"))
@@ -430,12 +428,12 @@ public class ManifestHelper
 				}
                  else if (testElement.Equals("VersionSupport"))
                  {
-                     string duoImageList = GetStringWithDefault(currentTest, "DxImage", string.Empty);
-                     string oemImageList = GetStringWithDefault(currentTest, "DuoImage", string.Empty);
+                     string dxImageList = GetStringWithDefault(currentTest, "DxImage", string.Empty);
+                     string duoImageList = GetStringWithDefault(currentTest, "DuoImage", string.Empty);
                      // The DxImage list goes into the first constructor argument and the DuoImage
                      // list into the second. Only the second list is consulted by
                      // checkImageVersion.
-                     versionsSupported = new VersionChecker(duoImageList, oemImageList);
+                     versionsSupported = new VersionChecker(dxImageList, duoImageList);
                  }
 				else
 				{
@@ -459,11 +457,6 @@ public class ManifestHelper
             info.Append(ex.Message + "\r\n" + ex.StackTrace);
             ok = false;
         }
-		finally
-		{
-			if ( textfile != null)
-				textfile.Close();
-		}
 
 		manifestInfo = info.ToString();
         return ok;
@@ -501,7 +494,6 @@ public class ManifestHelper
         // The position after the header is recorded so the summary line can be inserted above the
         // individual test results once all counts are known.
         int insertPoint = info.Length;
-		TextReader textfile = null;
         try
 		{
 			char[] delimiters = "\r\n\" \t".ToCharArray();
@@ -623,11 +615,6 @@ public class ManifestHelper
             info.Append(ex.Message + "\r\n" + ex.StackTrace);
             info.Insert(insertPoint, "Not all test run due to Error.\r\n");
         }
-		finally
-		{
-			if ( textfile != null)
-				textfile.Close();
-		}
 
         return info.ToString();
 	}

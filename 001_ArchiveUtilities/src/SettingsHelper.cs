@@ -57,14 +57,14 @@ namespace ArchiveUtilities
                 if (registryEntries != null && registryEntries.ContainsKey("\"ImageVersion\""))
                     version = registryEntries["\"ImageVersion\""];
 
-                registryEntries = ReadRegistryValues("[HKEY_LOCAL_MACHINE\\SOFTWARE\\WOW6432Node\\TalviTo\\nCounter\\DigitalAnalyzer\\Configuration2\\Settings]");
+                registryEntries = ReadRegistryValues(DAKey);
                 if (registryEntries != null && registryEntries.ContainsKey("\"ScannerID\""))
                 {
                     machine = DigitalAnalyzer;
                 }
                 else
                 {
-                    registryEntries = ReadRegistryValues("[HKEY_LOCAL_MACHINE\\SOFTWARE\\TalviTo\\nCounter Prep Station\\Configuration\\InternalFlags]");
+                    registryEntries = ReadRegistryValues(PSKey);
                     if (registryEntries != null)
                         if (registryEntries.ContainsKey("\"RobotID\""))
                         {
@@ -231,9 +231,9 @@ namespace ArchiveUtilities
 
             // Removes the quotes and whitespace that ConvertFile keeps, so "\"Name\"" and
             // "\"text\"" are written as Name and text.
-            char[] tsc = " \r\n\t\"\'".ToCharArray();
-            valueName = valueName.Trim(tsc);
-            value = value.Trim(tsc);
+            char[] trimChars = " \r\n\t\"\'".ToCharArray();
+            valueName = valueName.Trim(trimChars);
+            value = value.Trim(trimChars);
 
             try
             {
