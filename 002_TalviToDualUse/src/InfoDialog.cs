@@ -255,8 +255,7 @@ namespace TalviTo.DualUse
                 {
                     EventLog.CreateEventSource(s_SourceName, "Application");
                 }
-                string errmsg = "";
-                errmsg = string.Format("Application: {0}\n" +
+                string errmsg = string.Format("Application: {0}\n" +
                                                          "Version: {1}\n" +
                                                          "Error: {2}\n" +
                                                          "StackTrace:\n{3}",

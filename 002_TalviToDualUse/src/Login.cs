@@ -88,7 +88,7 @@ namespace TalviTo.DualUse
             // String.Format renders as empty.
             this.labelMessage.Text += string.Format("\n\n{0}", m_Error);
         }
-        private bool SystemShutDown(NanoShutdownType sdType, string uUser, string uPwd)
+        private bool SystemShutDown(NanoShutdownType sdType, string user, string pwd)
         {
             const string szMethod = "SystemShutDown";
 
@@ -102,7 +102,7 @@ namespace TalviTo.DualUse
                 if (NanoShutdownType.nanoShutdownReboot == sdType)
                 {
                     // Set autologon account credentials.
-                    if (!svcMgr.SetAutoLogonAccount(uUser, uPwd))
+                    if (!svcMgr.SetAutoLogonAccount(user, pwd))
                     {
                         m_Error = svcMgr.Error;
                         return false;
@@ -118,18 +118,18 @@ namespace TalviTo.DualUse
 
             return true;
         }
-        private bool ServiceReboot(string uUser, string uPwd, string pUser, string pPwd)
+        private bool ServiceReboot(string typedUser, string typedPwd, string expectedUser, string expectedPwd)
         {
             try
             {
                 // The user name is compared case-insensitively and the password case-sensitively.
                 // "SVC" matches an expected "svc", but "Pass" does not match "pass".
-                if (String.Compare(uUser, pUser, true) != 0)
+                if (String.Compare(typedUser, expectedUser, true) != 0)
                 {
                     m_Error = "Invalid service user name.";
                     return false;
                 }
-                if (String.Compare(uPwd, pPwd, false) != 0)
+                if (String.Compare(typedPwd, expectedPwd, false) != 0)
                 {
                     m_Error = "Invalid service password.";
                     return false;
@@ -137,7 +137,7 @@ namespace TalviTo.DualUse
 
                 // The user name passed on is the one typed, so its case can differ from the
                 // expected one. On failure SystemShutDown leaves the manager's error in m_Error.
-                if (!SystemShutDown(NanoShutdownType.nanoShutdownReboot, uUser, uPwd))
+                if (!SystemShutDown(NanoShutdownType.nanoShutdownReboot, typedUser, typedPwd))
                 {
                     return false;
                 }

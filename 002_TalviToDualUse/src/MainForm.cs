@@ -158,9 +158,7 @@ namespace TalviTo.DualUse
         /// </summary>
         private void ShowError(string title, ErrorID errorID, string[] errArgs)
         {
-            string tag = "";
-
-            tag = errorID.ToString();
+            string tag = errorID.ToString();
             using (InfoDialog infoDialog = new InfoDialog())
             {
                 infoDialog.ErrorCodeText = tag;
@@ -175,9 +173,7 @@ namespace TalviTo.DualUse
         /// </summary>
         private void ShowError(string title, ErrorID errorID, string error)
         {
-            string tag = "";
-
-            tag = errorID.ToString();
+            string tag = errorID.ToString();
             using (InfoDialog infoDialog = new InfoDialog())
             {
                 infoDialog.ErrorCodeText = tag;
@@ -250,8 +246,8 @@ namespace TalviTo.DualUse
         {
             // Pass the code bucket to read
             string title = "Instrument Service Reboot";
-            string btn2Txt = "Cancel";
-            string btn4Txt = "Service Reboot";
+            string cancelText = "Cancel";
+            string rebootText = "Service Reboot";
             string txt = "Service reboot instructions:";
             txt += ("\n" + "\n");
             txt += "1) Tap the 'Hide Info' button.";
@@ -266,11 +262,11 @@ namespace TalviTo.DualUse
             string maintenanceBucket = string.Format(@"{0}\{1}\{2}", Program.duoBL.ConfigInfo.LogDataFolder, appName, "RebootEvents");
 
             // Pass the code bucket to read reboot events from
-            using (Login fixedDialog = new Login(Program.duoBL.ConfigInfo.ServiceAccount,
+            using (Login loginDialog = new Login(Program.duoBL.ConfigInfo.ServiceAccount,
                 NanoCredentials.CredentialProvider.GenerateSystemPassword(Program.duoBL.ConfigInfo.InstrumentID)))
             {
-                fixedDialog.InitializeGUI(title, txt, true, btn2Txt, true, btn4Txt);
-                fixedDialog.ShowDialog(this);
+                loginDialog.InitializeGUI(title, txt, true, cancelText, true, rebootText);
+                loginDialog.ShowDialog(this);
             }
         }
 
@@ -286,21 +282,21 @@ namespace TalviTo.DualUse
             // accepted for the Alt-based sequences to work.
             if (msg.Msg == WM_KEYDOWN || msg.Msg == WM_SYSKEYDOWN)
             {
-                Keys modifier1 = Keys.Shift | Keys.Control | Keys.Alt;
-                Keys modifier2 = keyData & Keys.Modifiers;
-                if (modifier2 != Keys.None)
+                Keys requiredModifiers = Keys.Shift | Keys.Control | Keys.Alt;
+                Keys heldModifiers = keyData & Keys.Modifiers;
+                if (heldModifiers != Keys.None)
                 {
                     if (escSeq == KeyState.States111)
                     {
-                        modifier1 = Keys.Shift | Keys.Control | Keys.Alt;
+                        requiredModifiers = Keys.Shift | Keys.Control | Keys.Alt;
                     }
                     else if (escSeq == KeyState.States110)
                     {
-                        modifier1 = Keys.Shift | Keys.Control; ;
+                        requiredModifiers = Keys.Shift | Keys.Control;
                     }
                     else if (escSeq == KeyState.States1)
                     {
-                        modifier1 = Keys.Alt;
+                        requiredModifiers = Keys.Alt;
                     }
                     else
                     {
@@ -308,7 +304,7 @@ namespace TalviTo.DualUse
                         return false;
                     }
 
-                    if ((modifier2 & modifier1) == modifier1 &&
+                    if ((heldModifiers & requiredModifiers) == requiredModifiers &&
                         (keyData & keyMatch) == keyMatch)
                     {
                         return true;
