@@ -23,9 +23,8 @@ namespace TalviTo.LifeScience.Database
             m_LogLineQueue = new Queue<string>();
             try
             {
-                string sOutputFolder = folder;
-                if (!Directory.Exists(sOutputFolder)) Directory.CreateDirectory(sOutputFolder);
-                m_LogFile = string.Format(@"{0}\{1}", sOutputFolder, logName);
+                if (!Directory.Exists(folder)) Directory.CreateDirectory(folder);
+                m_LogFile = string.Format(@"{0}\{1}", folder, logName);
             }
             catch (Exception ex)
             {
@@ -51,11 +50,11 @@ namespace TalviTo.LifeScience.Database
             try
             {
                 Assembly oAssembly = Assembly.GetExecutingAssembly();
-                AssemblyTitleAttribute trc = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(oAssembly, typeof(AssemblyTitleAttribute));
+                AssemblyTitleAttribute titleAttribute = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(oAssembly, typeof(AssemblyTitleAttribute));
                 using (System.Diagnostics.EventLog posterEventLog = new System.Diagnostics.EventLog())
                 {
                     posterEventLog.Log = "Application";
-                    posterEventLog.Source = trc.Title;
+                    posterEventLog.Source = titleAttribute.Title;
                     posterEventLog.WriteEntry(sMsg, nType);
                 }
 

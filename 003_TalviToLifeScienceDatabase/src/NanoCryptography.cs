@@ -8,7 +8,7 @@ namespace TalviTo.LifeScience.Database
     class NanoCryptography
     {
         // DES secret key and initialization vector. Both must be 8 bytes.
-        static byte[] bytes = Encoding.ASCII.GetBytes("CHANGEME");
+        static byte[] keyAndIV = Encoding.ASCII.GetBytes("CHANGEME");
 
         public static string Encrypt(string originalString)
         {
@@ -19,7 +19,7 @@ namespace TalviTo.LifeScience.Database
             {
                 DESCryptoServiceProvider cryptoProvider = new DESCryptoServiceProvider();
                 MemoryStream memoryStream = new MemoryStream();
-                CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptoProvider.CreateEncryptor(bytes, bytes), CryptoStreamMode.Write);
+                CryptoStream cryptoStream = new CryptoStream(memoryStream, cryptoProvider.CreateEncryptor(keyAndIV, keyAndIV), CryptoStreamMode.Write);
                 StreamWriter writer = new StreamWriter(cryptoStream);
                 writer.Write(originalString);
                 writer.Flush();
@@ -43,7 +43,7 @@ namespace TalviTo.LifeScience.Database
                 DESCryptoServiceProvider cryptoProvider = new DESCryptoServiceProvider();
                 MemoryStream memoryStream = new MemoryStream(Convert.FromBase64String(cryptedString));
                 CryptoStream cryptoStream = new CryptoStream(memoryStream,
-                    cryptoProvider.CreateDecryptor(bytes, bytes),
+                    cryptoProvider.CreateDecryptor(keyAndIV, keyAndIV),
                     CryptoStreamMode.Read);
                 StreamReader reader = new StreamReader(cryptoStream);
                 return reader.ReadToEnd();
