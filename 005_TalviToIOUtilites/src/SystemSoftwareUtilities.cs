@@ -21,18 +21,18 @@ namespace TalviTo.IOUtilites
         {            
             // Reads both the native and the WOW6432Node uninstall keys, so 32-bit and 64-bit
             // entries both appear; an app registered in both views is listed twice.
-            List<AppVersionData> list1 = GetInstalledApps(installedRegKey);
-            string error1 = Error;
-            List < AppVersionData > list2 = GetInstalledApps(installedReg64Key);
-            if (list2 != null)
-                Error = error1;
+            List<AppVersionData> nativeApps = GetInstalledApps(installedRegKey);
+            string nativeError = Error;
+            List < AppVersionData > wow64Apps = GetInstalledApps(installedReg64Key);
+            if (wow64Apps != null)
+                Error = nativeError;
             // A null list means that key failed and Error holds the reason; the other list is
             // still returned, and null only when both fail.
-            if (list1 == null)
-                return list2;
-            if (list2 != null)
-                list1.AddRange(list2);
-            return list1;
+            if (nativeApps == null)
+                return wow64Apps;
+            if (wow64Apps != null)
+                nativeApps.AddRange(wow64Apps);
+            return nativeApps;
         }
         /// <summary>
         /// Returns null on any failure outside a single subkey, or an empty list when the key is

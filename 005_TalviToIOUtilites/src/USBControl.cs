@@ -33,7 +33,7 @@ namespace TalviTo.IOUtilites
         public string ControlUSBHub(bool disable, string usbMfgName)
         {
             // Default returned as "1" if the script call throws before producing output.
-            PSObject result = (PSObject)1;
+            PSObject result = 1;
             Error = "";
             if (String.IsNullOrEmpty(UsbControlScript))
             {
