@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Reflection;
 using System.Collections.Generic;
-using Diag = System.Diagnostics;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Globalization;
@@ -262,9 +261,9 @@ namespace nCProUpdateManager
             HandleNotes();
             Boolean ContinueBtnAvail = false;
             String ContinueMenuOption = "  • Press 'Continue' to apply the update package";
-            String NotnesMenuOption = "  • Press 'Release Notes' for information on this update package";
+            String NotesMenuOption = "  • Press 'Release Notes' for information on this update package";
             String CancelMenuOption = "  • Press 'Cancel' to return to the Main Menu";
-            String wdsActionHeader = "  • WDAC Policy";
+            String wdacActionHeader = "  • WDAC Policy";
             //Read the manifest
             ucPackContents.SetStatus("Checking for update manifest...");
             if (updateWorker.ReadManifest())
@@ -293,7 +292,7 @@ namespace nCProUpdateManager
                         // line.
                         if (!wdacPolicyAdded)
                         {
-                            ucPackContents.AppendStatusMsg(wdsActionHeader);
+                            ucPackContents.AppendStatusMsg(wdacActionHeader);
                             wdacPolicyAdded = true;
                         }
                     }
@@ -317,7 +316,7 @@ namespace nCProUpdateManager
             }
             if (FoundNotes)
             {
-                ucPackContents.AppendStatusMsg(NotnesMenuOption);
+                ucPackContents.AppendStatusMsg(NotesMenuOption);
             }
             ucPackContents.AppendStatusMsg(CancelMenuOption);
             // Cancel is enabled last, after the whole listing has been written.
@@ -385,11 +384,11 @@ namespace nCProUpdateManager
             //Reboot or start the Dual Use Manager
             if (RebootLbl.Visible)
             {
-                Diag.Process.Start("shutdown", "/r /t 0");
+                Process.Start("shutdown", "/r /t 0");
             }
             else
             {
-                Diag.Process.Start(DUMPath);
+                Process.Start(DUMPath);
             }
 
         }
@@ -651,7 +650,7 @@ namespace nCProUpdateManager
         private void BgwPackageGetter_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             ucStart.EnableCancelBtn();
-            String canelMenuOption = "  • Press 'Cancel' to return to the Main Menu";
+            String cancelMenuOption = "  • Press 'Cancel' to return to the Main Menu";
             String pkgStatus = "Update Package Not Found";
             ucStart.AppendNewLine();
 
@@ -667,7 +666,7 @@ namespace nCProUpdateManager
                     pkgStatus = updateWorker.Error;
                 }
                 ucStart.AppendStatusMsg(pkgStatus);
-                ucStart.AppendStatusMsg(canelMenuOption);
+                ucStart.AppendStatusMsg(cancelMenuOption);
             }
             else
             {

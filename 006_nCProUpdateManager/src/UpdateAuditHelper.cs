@@ -37,16 +37,16 @@ namespace nCProUpdateManager
                 {
                     // Opens the local machine's hive in its 64-bit view.
                     using (RegistryKey hklm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
-                    using (RegistryKey lopFolderKeyDA = hklm.OpenSubKey(RegKeyFoldersDA))
+                    using (RegistryKey logFolderKeyDA = hklm.OpenSubKey(RegKeyFoldersDA))
                     {
-                        if (lopFolderKeyDA != null)
+                        if (logFolderKeyDA != null)
                         {
                             // A missing Logs value falls back to an empty string, which is treated
                             // the same as an absent key.
-                            string _databaseFolderDA = (string)lopFolderKeyDA.GetValue(RegKeyLogFolderDA, string.Empty);
-                            if (string.IsNullOrEmpty(_databaseFolderDA))
+                            string logFolderDA = (string)logFolderKeyDA.GetValue(RegKeyLogFolderDA, string.Empty);
+                            if (string.IsNullOrEmpty(logFolderDA))
                                 return null;
-                            AuditHelperDatabase = new DatabaseManager(_databaseFolderDA);
+                            AuditHelperDatabase = new DatabaseManager(logFolderDA);
                         }
                         else
                         {

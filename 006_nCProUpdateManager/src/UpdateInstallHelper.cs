@@ -291,12 +291,12 @@ namespace nCProUpdateManager
                         {
                             // /fd forces a reinstall of all files of the product, whatever their
                             // version, which repairs files the removed patch had replaced.
-                            using (Process lspFix = Process.Start("msiexec", $"/qn /fd \"{guid}\""))
+                            using (Process repairProcess = Process.Start("msiexec", $"/qn /fd \"{guid}\""))
                             {
-                                lspFix.WaitForExit();
-                                if (lspFix.ExitCode != 0)
+                                repairProcess.WaitForExit();
+                                if (repairProcess.ExitCode != 0)
                                 {
-                                    MSIError(guid, lspFix.ExitCode);
+                                    MSIError(guid, repairProcess.ExitCode);
                                     return false;
                                 }
                             }
@@ -322,9 +322,9 @@ namespace nCProUpdateManager
                 return false;
             }
         }
-        private void MSIError(string msiFIle, int exitCode)
+        private void MSIError(string msiFile, int exitCode)
         {
-            this.Error = $"MSI command failed for {msiFIle} with code {exitCode}";
+            this.Error = $"MSI command failed for {msiFile} with code {exitCode}";
         }
 
         private void WUSAError(int exitCode)

@@ -4,7 +4,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Microsoft.Win32;
-using Newt = Newtonsoft.Json;
+using Newtonsoft.Json;
 using System.Configuration;
 
 using ArchiveUtilities;
@@ -54,7 +54,7 @@ namespace nCProUpdateManager
         #region members
         private string OldVersion = "6.0.0.331";
 
-        InstallerSettings umwInstllerSettings;
+        InstallerSettings umwInstallerSettings;
 
         TalviTo.IOUtilites.USBControl umwUSB;
         InstrumentType umwInstrument;
@@ -89,7 +89,7 @@ namespace nCProUpdateManager
         }
         #endregion Events
 
-        #region Properyies
+        #region Properties
         /// <summary>
         /// Gets the last error message
         /// </summary>
@@ -176,7 +176,7 @@ namespace nCProUpdateManager
             private set;
         }
 
-        #endregion Properyies
+        #endregion Properties
 
         #region Singleton instance
         private static readonly Lazy<UpdateManagerWorker> lazy =
@@ -191,7 +191,7 @@ namespace nCProUpdateManager
         private UpdateManagerWorker()
         {
             // convenience
-            umwInstllerSettings = new InstallerSettings() { InstallerPath = fileTargetPath };
+            umwInstallerSettings = new InstallerSettings() { InstallerPath = fileTargetPath };
             umwUSB = TalviTo.IOUtilites.USBControl.Instance;
 
             // set instrument type
@@ -349,7 +349,7 @@ namespace nCProUpdateManager
 
             try
             {
-                UpdateManifest = Newt.JsonConvert.DeserializeObject<SWManifest>(File.ReadAllText(manifestFile));
+                UpdateManifest = JsonConvert.DeserializeObject<SWManifest>(File.ReadAllText(manifestFile));
 
                 if (!NewUpdateCheck(UpdateManifest.Version))
                 {
@@ -427,7 +427,7 @@ namespace nCProUpdateManager
             {
                 RaiseStatusEvent("Starting application installation...");
 
-                using (var cpdepl = new UpdateInstallHelper(umwInstllerSettings))
+                using (var installHelper = new UpdateInstallHelper(umwInstallerSettings))
                 {
                     // Only the files of the current stage are applied; later stages run on a later
                     // call after the reboot that RebootRequired asks for.
@@ -435,9 +435,9 @@ namespace nCProUpdateManager
                     {
                         if (package.FileName.EndsWith(".msi"))
                         {
-                            if (!cpdepl.UpdateMsi(package.FileName))
+                            if (!installHelper.UpdateMsi(package.FileName))
                             {
-                                Error = cpdepl.Error;
+                                Error = installHelper.Error;
                                 RaiseStatusEvent(package.FileName + ": Failed to install");
                                 InstallSuccess = false;
                                 break;
@@ -472,9 +472,9 @@ namespace nCProUpdateManager
                             }
                             else
                             {
-                                if (!cpdepl.UpdateOS(package.FileName))
+                                if (!installHelper.UpdateOS(package.FileName))
                                 {
-                                    Error = cpdepl.Error;
+                                    Error = installHelper.Error;
                                     RaiseStatusEvent(package.FileName + ": Failed to update");
                                     InstallSuccess = false;
                                     break;
@@ -494,10 +494,10 @@ namespace nCProUpdateManager
                         {
                             // A failure is assumed when the helper returns false, and also when it
                             // returns true but leaves an error message behind.
-                            if (!cpdepl.UpdateWDAC(umwInstrument == InstrumentType.DA) ||
-                                !String.IsNullOrEmpty(cpdepl.Error))
+                            if (!installHelper.UpdateWDAC(umwInstrument == InstrumentType.DA) ||
+                                !String.IsNullOrEmpty(installHelper.Error))
                             {
-                                Error = cpdepl.Error;
+                                Error = installHelper.Error;
                                 RaiseStatusEvent("WDAC Policy: Failed to update");
                                 InstallSuccess = false;
                                 break;
@@ -895,7 +895,7 @@ namespace nCProUpdateManager
                     // false.
                     Error = string.Empty;
 
-                    swKey = (RegistryKey)localMachineKey;
+                    swKey = localMachineKey;
 
                     swVersion = (string)swKey.GetValue(RegSubKeySWVersion, string.Empty);
                     // A key with no LSVersion value is treated as a first install, so any manifest
@@ -983,7 +983,7 @@ namespace nCProUpdateManager
         {
             bool Success = true;
 
-            using (var cpdepl = new UpdateInstallHelper(umwInstllerSettings))
+            using (var installHelper = new UpdateInstallHelper(umwInstallerSettings))
             {
                 foreach (var item in InstalledSWList)
                 {
@@ -993,7 +993,7 @@ namespace nCProUpdateManager
                         // other MSI or MSU stays on the system.
                         if (item.Removable == "yes")
                         {
-                            if (!cpdepl.RollBackMSI(item.FileName))
+                            if (!installHelper.RollBackMSI(item.FileName))
                             {
                                 Error = "Failed to remove a Examplecorp update";
                                 Success = false;
@@ -1010,7 +1010,7 @@ namespace nCProUpdateManager
                     {
                         if (item.Removable == "yes")
                         {
-                            if (!cpdepl.RollBackMSU(item.FileName))
+                            if (!installHelper.RollBackMSU(item.FileName))
                             {
                                 Error = "Failed to remove OS update";
                                 Success = false;
@@ -1026,7 +1026,7 @@ namespace nCProUpdateManager
                     {
                         // The WDAC rollback has no file argument; it depends only on the
                         // instrument type.
-                        if (!cpdepl.RollBackWDAC(umwInstrument == InstrumentType.DA))
+                        if (!installHelper.RollBackWDAC(umwInstrument == InstrumentType.DA))
                         {
                             Error = "Failed to roll back WDAC policy";
                             Success = false;

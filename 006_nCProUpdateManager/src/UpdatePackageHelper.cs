@@ -131,7 +131,7 @@ namespace nCProUpdateManager
 
             if (!FindPackage())
             {
-                StatusCode = (int)-1;
+                StatusCode = -1;
                 return false;
             }
 
@@ -147,7 +147,7 @@ namespace nCProUpdateManager
                 process.WaitForExit();
                 StatusCode = process.ExitCode;
             }
-            if (StatusCode != (int)0)
+            if (StatusCode != 0)
             {
                 Error = string.Format("Package unload error status code {0}", StatusCode);
                 return false;
@@ -203,10 +203,10 @@ namespace nCProUpdateManager
                 List<AppVersionData> AppsInstalled = TalviTo.IOUtilites.SystemSoftwareUtilities.GetInstalledAppList();
                 // Matches on substrings of publisher and name. Only the first matching entry is
                 // used.
-                int FindApp = AppsInstalled.FindIndex(x => x.Publisher.Contains("TalviTo") && x.Name.Contains(packageDisplayName));
-                if (FindApp > -1)
+                int appIndex = AppsInstalled.FindIndex(x => x.Publisher.Contains("TalviTo") && x.Name.Contains(packageDisplayName));
+                if (appIndex > -1)
                 {
-                    string PackageID = AppsInstalled[FindApp].GUID; // package uninstall ID
+                    string PackageID = AppsInstalled[appIndex].GUID; // package uninstall ID
                     if (!string.IsNullOrEmpty(PackageID))
                     {
                         // The quotes keep the space in "Package Cache" inside one path. The cached
