@@ -23,9 +23,9 @@ namespace TalviTo.Touch
 			// We are going to use System.Threading.Timer instead of Timer Control. Create now but don't
 			// start.
 			var tickHandler = new TimerCallback(OnTick);
-			// A due time of -1 creates the timer stopped. Field initializers have already run, so
-			// the period is 100 ms.
-			m_Timer = new Timer(tickHandler, null, -1/*dueTime*/, m_TimerPeriodMS);
+			// A due time of Timeout.Infinite creates the timer stopped. Field initializers have
+			// already run, so the period is 100 ms.
+			m_Timer = new Timer(tickHandler, null, Timeout.Infinite, m_TimerPeriodMS);
 		}
 
 		// Dispose() calls Dispose(true)
@@ -118,7 +118,7 @@ namespace TalviTo.Touch
 		{
 			try
 			{
-				var dueTime = (bEnable == true) ? m_TimerDelayMS : -1;
+				var dueTime = (bEnable == true) ? m_TimerDelayMS : Timeout.Infinite;
 				m_Timer.Change(dueTime, m_TimerPeriodMS);
 				m_IsTimerEnabled = bEnable;
 			}

@@ -183,12 +183,12 @@ namespace TalviTo.Touch.Controls
             if (bmp != null)
             {
                 // Perform native resolution calculation before any rendering occurs.
-                float rez = 96; // NATIVE_SCREEN_DPI
+                float nativeScreenDpi = 96;
                 // DrawImageUnscaled sizes by DPI, so forcing 96 draws the bitmap pixel for pixel.
                 // This changes the shared bitmap itself, and the check makes it happen only once.
-                if ((bmp.HorizontalResolution != rez) || (bmp.VerticalResolution != rez))
+                if ((bmp.HorizontalResolution != nativeScreenDpi) || (bmp.VerticalResolution != nativeScreenDpi))
                 {
-                    bmp.SetResolution(rez, rez);
+                    bmp.SetResolution(nativeScreenDpi, nativeScreenDpi);
                 }
                 pevent.Graphics.Clear(colParentBack);
                 if (m_IsTransparent && Parent != null)

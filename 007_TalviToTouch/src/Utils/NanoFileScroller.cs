@@ -61,29 +61,29 @@ namespace TalviTo.Touch.Utils
 		{
 			// Every path that reaches the list update assigns this again, so the Tail start value
 			// is never used on its own.
-			NanoScrollButtonType eButType = NanoScrollButtonType.Tail;
+			NanoScrollButtonType buttonType = NanoScrollButtonType.Tail;
 			// Any direction other than Up is handled as downward; an amount outside All, Page and
 			// Single returns before the list is touched.
 			if (args.Direction == NanoScrollDirection.Up)
 			{
 				if (args.Amount == NanoScrollAmount.All)
-					eButType = NanoScrollButtonType.Head;
+					buttonType = NanoScrollButtonType.Head;
 				else if (args.Amount == NanoScrollAmount.Page)
-					eButType = NanoScrollButtonType.PageUp;
+					buttonType = NanoScrollButtonType.PageUp;
 				else if (args.Amount == NanoScrollAmount.Single)
-					eButType = NanoScrollButtonType.Up;
+					buttonType = NanoScrollButtonType.Up;
 				else
 					return;
 			}
 			else if (args.Amount == NanoScrollAmount.All)
-				eButType = NanoScrollButtonType.Tail;
+				buttonType = NanoScrollButtonType.Tail;
 			else if (args.Amount == NanoScrollAmount.Page)
-				eButType = NanoScrollButtonType.PageDown;
+				buttonType = NanoScrollButtonType.PageDown;
 			else if (args.Amount == NanoScrollAmount.Single)
-				eButType = NanoScrollButtonType.Down;
+				buttonType = NanoScrollButtonType.Down;
 			else
 				return;
-			m_ListBox.UpdateFileList(eButType);
+			m_ListBox.UpdateFileList(buttonType);
 			m_ListBox.RefreshView();
 		}
 	}

@@ -496,9 +496,9 @@ namespace TalviTo.Touch.Controls
       NanoKeyButton periodKey = GetPeriodKey();
       // Gives these two alt labels a regular Lexend face at the key's size, replacing the bold alt
       // font set in NanoKeyButton.
-      periodKey.SetAltFont(new Font(fontlabel, periodKey.Font.Size + 0));
+      periodKey.SetAltFont(new Font(fontlabel, periodKey.Font.Size));
       NanoKeyButton underScoreKey = GetUnderScoreKey();
-      underScoreKey.SetAltFont(new Font(fontlabel, underScoreKey.Font.Size + 0));
+      underScoreKey.SetAltFont(new Font(fontlabel, underScoreKey.Font.Size));
 
       for( int row = 0; row < m_CharKeys.GetLength(0); row++ ) 
       {
