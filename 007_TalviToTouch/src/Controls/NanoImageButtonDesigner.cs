@@ -43,7 +43,7 @@ namespace TalviTo.Touch.Controls
         /// </summary>
         /// <param name="sPropertyName">Name of the property we are saving</param>
         /// <param name="properties">Collection of the properties</param>
-        private void SaveProperty(string sPropertyName, IDictionary properties)
+        private void ShowProperty(string sPropertyName, IDictionary properties)
         {
             PropertyDescriptor pd = properties[sPropertyName] as PropertyDescriptor;
             pd = TypeDescriptor.CreateProperty(pd.ComponentType, pd,
@@ -68,7 +68,7 @@ namespace TalviTo.Touch.Controls
             HideProperty("Padding", properties);
             HideProperty("Size", properties);
             // Text stays editable and serialized, even for buttons whose Text is hidden.
-            SaveProperty("Text", properties);
+            ShowProperty("Text", properties);
             base.PostFilterProperties(properties);
         }
     }
