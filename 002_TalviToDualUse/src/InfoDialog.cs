@@ -31,7 +31,7 @@ namespace TalviTo.DualUse
         private string bodyText = "";
         private string dismissButtonText = "Close";
 
-        private static string m_x5SystemRegKey = string.Format(@"Software\WOW6432Node\TalviTo\x5\System");
+        private static string m_x5SystemRegKey = SystemConfiguration.RegKey;
 
         public InfoDialog()
         {

@@ -441,7 +441,7 @@ namespace TalviTo.DualUse
         #region private data.
         private IContainer components;
 
-        static string x5RegKeyConfig = string.Format("Software\\WOW6432Node\\TalviTo\\x5\\System");
+        static string x5RegKeyConfig = SystemConfiguration.RegKey;
 
         /// <summary>
         /// These must match the texts set by ShowMessage and HideMessage, because the click handler
