@@ -51,11 +51,11 @@ namespace TalviTo.LifeScience.Database
             {
                 Assembly oAssembly = Assembly.GetExecutingAssembly();
                 AssemblyTitleAttribute titleAttribute = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(oAssembly, typeof(AssemblyTitleAttribute));
-                using (System.Diagnostics.EventLog posterEventLog = new System.Diagnostics.EventLog())
+                using (System.Diagnostics.EventLog eventLog = new System.Diagnostics.EventLog())
                 {
-                    posterEventLog.Log = "Application";
-                    posterEventLog.Source = titleAttribute.Title;
-                    posterEventLog.WriteEntry(sMsg, nType);
+                    eventLog.Log = "Application";
+                    eventLog.Source = titleAttribute.Title;
+                    eventLog.WriteEntry(sMsg, nType);
                 }
 
             }
